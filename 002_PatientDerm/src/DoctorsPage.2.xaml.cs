@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace PatientDerm
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DoctorsPage : ContentPage
+    {
+    }
+}
