@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Net;
 using Plugin.Connectivity;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace ElbeRel
 {
     public partial class App : Application

@@ -1,6 +1,6 @@
 using ElbeRel.Model;
 using ElbeRel.PacientViews;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using ElbeRel.Eventer;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
 using ElbeRel.ViewModels;

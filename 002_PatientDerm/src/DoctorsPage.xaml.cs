@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ElbeRel;
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using PatientDerm.ViewModels;
 using Refit;
 

@@ -3,7 +3,7 @@ using ElbeRel.Masks;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
 using ElbeRel.ReceptionViews;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using ElbeRel.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -127,7 +127,7 @@ namespace PatientDerm
         }
         async void Handle_Edit(object sender, EventArgs e)
         {
-            var mi = sender as MenuItem;
+            var mi = sender as Xamarin.Forms.MenuItem;
             var reception = mi?.BindingContext as Reception;
             // Only requests can be clarified or deleted; visits are refused with an alert.
             if (reception.request)
@@ -151,7 +151,7 @@ namespace PatientDerm
         }
         async void Handle_Delete(object sender, EventArgs e)
         {
-            var mi = sender as MenuItem;
+            var mi = sender as Xamarin.Forms.MenuItem;
             var reception = mi?.BindingContext as Reception;
             if (reception.request)
             {

@@ -1,7 +1,7 @@
 using System;
 using ElbeRel;
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using PatientDerm.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -29,7 +29,7 @@ namespace PatientDerm
         {
             base.OnAppearing();
             // Rebuilt on each appearance so photo and name reflect changes made on pushed pages.
-            BindingContext = new ProfilePageMasterViewModel();
+            BindingContext = new ViewModels.ProfilePageMasterViewModel();
             Scroll.ScrollToAsync(0, 0, false);
         }
 

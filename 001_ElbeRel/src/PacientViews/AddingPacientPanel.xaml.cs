@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using ElbeRel.Utils;
 using ElbeRel.ViewModels;
 using Plugin.Media;
@@ -22,7 +22,7 @@ namespace ElbeRel.PacientViews
         private MediaFile file;
         AddingPatientViewModel viewModel;
         Patient patient;
-        public AddingPacientPanel(Patient p)
+        public AddingPacientPanel(Patient p = null)
         {
             InitializeComponent();
             this.viewModel = new AddingPatientViewModel();

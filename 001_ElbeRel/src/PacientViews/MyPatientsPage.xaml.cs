@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using ElbeRel.ViewModels;
 using Refit;
 using Xamarin.Forms;

@@ -6,7 +6,7 @@ using System.Net.Http;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
 using ElbeRel.ReceptionViews;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using ElbeRel.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,5 @@
 using ElbeRel.ReceptionViews;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using dotMorten.Xamarin.Forms;
 using System;
 using System.Collections.Generic;

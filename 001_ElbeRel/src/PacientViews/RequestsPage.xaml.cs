@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using ElbeRel.ViewModels;
 using Refit;
 using Xamarin.Forms;

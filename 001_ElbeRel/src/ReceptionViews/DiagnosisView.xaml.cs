@@ -1,4 +1,4 @@
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using dotMorten.Xamarin.Forms;
 using System;
 using System.Collections.Generic;

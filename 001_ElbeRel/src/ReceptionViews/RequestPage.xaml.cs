@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using ElbeRel.Model.ForReception;
 using Refit;
 using Newtonsoft.Json;

@@ -6,7 +6,7 @@ using ElbeRel;
 using System.Collections.ObjectModel;
 using ElbeRel.ViewModels;
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 
 namespace ElbeRel.ReceptionViews
 {

@@ -1,3 +1,4 @@
+using System;
 using ElbeRel.Model;
 using Refit;
 
@@ -6,7 +7,7 @@ namespace ElbeRel.RefitHandler
     public class DermatologService
     {
         //Dermatolog API
-        private const string DermURL = "http://api.clinic.example/api";
+        private static readonly string DermURL = Environment.GetEnvironmentVariable("DERMATOLOG_URL") ?? "http://api.clinic.example/api";
 
         //Dermatolog API service
         static IDermatologApi _dermatologRestService;
@@ -21,7 +22,7 @@ namespace ElbeRel.RefitHandler
                 {
                     _dermatologRestService = RestService.For<IDermatologApi>
                     (
-                        DermURL
+                        DermURL, new RefitSettings(new NewtonsoftJsonContentSerializer())
                     );
                 }
 

@@ -1,5 +1,5 @@
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,6 +1,6 @@
 using ElbeRel.Model;
 using ElbeRel.Singletones;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -98,7 +98,7 @@ namespace ElbeRel.ViewModels
         {
             get
             {
-                return Model.Resource.code_label + " " + DataStorage.CurrentPatient.Id.ToString();
+                return Resource.code_label + " " + DataStorage.CurrentPatient.Id.ToString();
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using ElbeRel.Model.Enums;
+using static ElbeRel.Model.Enums;
 using ElbeRel.Validation;
 
 namespace ElbeRel.ViewModels

@@ -1,4 +1,4 @@
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

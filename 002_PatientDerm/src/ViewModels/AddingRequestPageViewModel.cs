@@ -1,6 +1,6 @@
 using ElbeRel;
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,6 +16,9 @@ namespace PatientDerm.ViewModels
     class AddingRequestPageViewModel:INotifyPropertyChanged
     {
         //Начало коллекций для заполнения осмотра
+
+        private List<String> _whatDisturbs = new List<string>() { Resource.itch, Resource.burning, Resource.changing_size, Resource.changing_color, Resource.other };
+        public List<String> WhatDisturbs { get { return _whatDisturbs; } }
 
         //Первый раздел
         private List<String> _prevalence = new List<string>() { Resource.limitedProcess, Resource.spreadProcess, Resource.generalizedProcess };

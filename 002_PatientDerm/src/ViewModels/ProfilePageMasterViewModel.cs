@@ -1,5 +1,5 @@
 using ElbeRel.Model;
-using ElbeRel.Singletones.CurrentDataStorage;
+using static ElbeRel.Singletones.CurrentDataStorage;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;

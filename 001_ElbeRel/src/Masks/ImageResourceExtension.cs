@@ -1,0 +1,22 @@
+using System;
+using System.Reflection;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ElbeRel.Masks
+{
+    /// <summary>
+    /// {drawable:ImageResource Source=ElbeRel.Drawable.x.png} loads an image embedded in this
+    /// assembly.
+    /// </summary>
+    [ContentProperty(nameof(Source))]
+    public class ImageResourceExtension : IMarkupExtension
+    {
+        public string Source { get; set; }
+
+        public object ProvideValue(IServiceProvider serviceProvider)
+        {
+            return Source == null ? null : ImageSource.FromResource(Source, typeof(ImageResourceExtension).GetTypeInfo().Assembly);
+        }
+    }
+}
