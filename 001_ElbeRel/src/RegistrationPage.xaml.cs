@@ -89,8 +89,8 @@ namespace ElbeRel
                     DermatologService.token = result.AuthToken;
 
                     // Replacing MainPage drops this page. The Doctor gets the untrimmed fields and
-                    // the phone without the "+7" prefix.
-                    Application.Current.MainPage = new NavigationPage(new ProfilePageMaster(new Doctor(Name.Text, Surname.Text, Patronymic.Text, EmailAdr.Text, Password.Text, PhoneNumber.Text, WorkPlace.Text, position, category, degree)));
+                    // the phone as it was sent, with its "+7" prefix.
+                    Application.Current.MainPage = new NavigationPage(new ProfilePageMaster(new Doctor(Name.Text, Surname.Text, Patronymic.Text, EmailAdr.Text, Password.Text, PhoneNumberAdd.Text + PhoneNumber.Text, WorkPlace.Text, position, category, degree)));
                 }
                 else
                 {

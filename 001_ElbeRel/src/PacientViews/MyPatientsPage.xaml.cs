@@ -28,7 +28,7 @@ namespace ElbeRel.PacientViews
         /// </summary>
         async void Handle_Delete(object sender, System.EventArgs e)
         {
-            var mi = sender as MenuItem;
+            var mi = sender as Xamarin.Forms.MenuItem;
             if (await DisplayAlert("Удаление пациента", "Вы уверены?", Resource.yes, Resource.no))
             {
                 Patient patient = mi?.BindingContext as Patient;
@@ -62,7 +62,7 @@ namespace ElbeRel.PacientViews
 
         async void Handle_Edit(object sender, System.EventArgs e)
         {
-            var mi = sender as MenuItem;
+            var mi = sender as Xamarin.Forms.MenuItem;
             Patient patient = mi?.BindingContext as Patient;
             await Navigation.PushAsync(new AddingPacientPanel(patient));
         }

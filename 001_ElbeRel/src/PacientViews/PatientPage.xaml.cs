@@ -130,7 +130,7 @@ namespace ElbeRel.PacientViews
 
         private async void Handle_Edit(object sender, System.EventArgs e)
         {
-            MenuItem mi = sender as MenuItem;
+            Xamarin.Forms.MenuItem mi = sender as Xamarin.Forms.MenuItem;
             DataStorage.CurrentReception = mi?.BindingContext as Reception;
             if (DataStorage.CurrentReception.request)
                 await Navigation.PushAsync(new RequestPage(true));
@@ -139,7 +139,7 @@ namespace ElbeRel.PacientViews
         }
         private async void Handle_Delete(object sender, System.EventArgs e)
         {
-            MenuItem mi = sender as MenuItem;
+            Xamarin.Forms.MenuItem mi = sender as Xamarin.Forms.MenuItem;
             if (await this.DisplayAlert("Удаление записи", "Вы уверены?", Resource.yes, Resource.no))
             {
                 Reception reception = mi?.BindingContext as Reception;

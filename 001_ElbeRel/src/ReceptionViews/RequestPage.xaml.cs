@@ -107,10 +107,10 @@ namespace ElbeRel.ReceptionViews
             {
                 { "data", JsonConvert.SerializeObject(new
                     {
-                        diagnosis = reception.Diagnosis,
-                        isClosed = reception.request,
-                        symptomsDescription = reception.SymtomsDescription,
-                        doctorRecomendations = reception.DoctorRecommendations
+                        Diagnosis = reception.Diagnosis,
+                        request = reception.request,
+                        SymtomsDescription = reception.SymtomsDescription,
+                        DoctorRecommendations = reception.DoctorRecommendations
                     }) },
                 { "authToken", DermatologService.token}
             };
