@@ -52,6 +52,8 @@ namespace dotMorten.Xamarin.Forms
             entry.Completed += (s, e) =>
                 QuerySubmitted?.Invoke(this, new AutoSuggestBoxQuerySubmittedEventArgs { QueryText = Text });
             picker.SelectedIndexChanged += OnPickerSelected;
+            entry.SetBinding(IsEnabledProperty, new Binding(nameof(IsEnabled), source: this));
+            picker.SetBinding(IsEnabledProperty, new Binding(nameof(IsEnabled), source: this));
             Content = new StackLayout { Spacing = 0, Children = { entry, picker } };
         }
 
