@@ -33,9 +33,9 @@ namespace PatientDerm
         {
             update = aUpdate;
             InitializeComponent();
-            // A new request starts without the photos of the reception viewed last.
+            // A new request is the current reception from the start, without photos.
             if (!update)
-                DataStorage.CurrentReception = null;
+                DataStorage.CurrentReception = reception;
             addingRequestPageViewModel = new AddingRequestPageViewModel();
             BindingContext = addingRequestPageViewModel;
             if (update)
@@ -185,7 +185,6 @@ namespace PatientDerm
                     }
                     reception.id = meta.id;
                     DataStorage.CurrentPatient.AddToBeginReception(reception);
-                    DataStorage.CurrentReception = reception;
                     foreach (ReceptionPhoto photo in photos)
                     {
                         MetaData photoMeta = await DermatologService.DermatologRestService.AddReceptionPhoto(new Dictionary<string, object>

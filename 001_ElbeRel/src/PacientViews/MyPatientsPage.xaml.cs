@@ -20,6 +20,8 @@ namespace ElbeRel.PacientViews
         public MyPatientsPage()
         {
             InitializeComponent();
+            // A new list page loads its list, whatever page cleared the flag last.
+            DataStorage.reloadData = true;
         }
 
         /// <summary>

@@ -31,15 +31,15 @@ namespace ElbeRel.ReceptionViews
         {
             update = aUpdate;
             InitializeComponent();
-            // A new visit starts without the photos of the reception viewed last.
+            // A new visit is the current reception from the start: no photos, dated now.
             if (!update)
-                DataStorage.CurrentReception = null;
+                DataStorage.CurrentReception = reception;
             addingReceptionPageViewModel = new AddingReceptionPageViewModel();
             BindingContext = addingReceptionPageViewModel;
+            receptionDateView.InitFields();
             if (update)
             {
                 Title = Resource.edit_visit;
-                receptionDateView.InitFields();
                 clinicalPictureView.InitFields();
                 additionalResearchView.InitFields();
                 diagnosisView.InitFields();
@@ -219,7 +219,6 @@ namespace ElbeRel.ReceptionViews
                     }
                     reception.id = meta.id;
                     DataStorage.CurrentPatient.AddToBeginReception(reception);
-                    DataStorage.CurrentReception = reception;
                     foreach (ReceptionPhoto photo in photos)
                     {
                         MetaData photoMeta = await DermatologService.DermatologRestService.AddReceptionPhoto(new Dictionary<string, object>
