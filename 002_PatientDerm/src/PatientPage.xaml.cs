@@ -170,6 +170,8 @@ namespace PatientDerm
                     if (response.Status == 200)
                     {
                         DataStorage.CurrentPatient.DeleteReception(reception);
+                        // The list shows a filtered copy, so it is built anew without the record.
+                        BindingContext = new PatientPageViewModel();
                     }
                     else
                     {

@@ -503,7 +503,11 @@ namespace FormsHost
             var node = nodes.FirstOrDefault(n => n.Name == target && !n.IsRow)
                 ?? nodes.FirstOrDefault(n => n.Text != null && n.Text.Trim() == target)
                 ?? nodes.FirstOrDefault(n => n.Text != null && string.Equals(n.Text.Trim(), target, StringComparison.OrdinalIgnoreCase));
-            if (node == null && Regex.IsMatch(target, @"^.+/\d+$")) node = Find(nodes, target);
+            var nth = Regex.Match(target, @"^(.+)/(\d+)$");
+            // TEXT/N: the Nth element showing TEXT, where no list is named TEXT.
+            if (node == null && nth.Success && !nodes.Any(n => n.Element is ListView && n.Name == nth.Groups[1].Value))
+                node = nodes.Where(n => !n.IsRow && n.Text?.Trim() == nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1);
+            if (node == null && nth.Success) node = Find(nodes, target);
             if (node == null)
             {
                 Print($"nothing named or showing '{target}' on the screen");

@@ -161,7 +161,11 @@ namespace ElbeRel.PacientViews
                     // The local list is changed only when the server reports status 200; any other
                     // status leaves it as is and shows the server message.
                     if (meta.Status == 200)
+                    {
                         DataStorage.CurrentPatient.DeleteReception(reception);
+                        // The list shows a filtered copy, so it is built anew without the record.
+                        BindingContext = new PatientPageViewModel();
+                    }
                     else
                         await DisplayAlert($"Ошибка удаления приёма", meta.Message, "Ok");
                 }
