@@ -1,15 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using ElbeRel.Model;
-using ElbeRel.RefitHandler;
 using ElbeRel.ViewModels;
-using Newtonsoft.Json;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
-using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static ElbeRel.Singletones.CurrentDataStorage;
@@ -32,7 +23,9 @@ namespace ElbeRel.ReceptionViews
             update = aUpdate;
             InitializeComponent();
             // A new visit is the current reception from the start: no photos, dated now.
-            if (!update)
+            if (update)
+                reception = DataStorage.CurrentReception;
+            else
                 DataStorage.CurrentReception = reception;
             addingReceptionPageViewModel = new AddingReceptionPageViewModel();
             BindingContext = addingReceptionPageViewModel;
@@ -53,57 +46,14 @@ namespace ElbeRel.ReceptionViews
             ReceptionPhotosList.SelectedItem = null;
         }
 
-        async void OnTakePhoto(object sender, EventArgs e)
+        void OnTakePhoto(object sender, EventArgs e)
         {
-            await CrossMedia.Current.Initialize();
-            var cameraStatus = await CrossPermissions.Current.RequestPermissionAsync<CameraPermission>();
-            var storageStatus = await CrossPermissions.Current.RequestPermissionAsync<StoragePermission>();
-            if (cameraStatus != PermissionStatus.Granted || storageStatus != PermissionStatus.Granted)
-            {
-                await DisplayAlert("Необходимо разрешения для работы с камерой и памятью устройства", "Предоставьте разрешения в Настройках устройства", "OK");
-                CrossPermissions.Current.OpenAppSettings();
-            }
-            else if (CrossMedia.Current.IsCameraAvailable && CrossMedia.Current.IsTakePhotoSupported)
-            {
-                AddPhoto(await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
-                {
-                    Directory = "Reception",
-                    PhotoSize = PhotoSize.Small,
-                    CompressionQuality = 80,
-                    Name = DateTime.Now.ToString("dd.MM.yyyy_hh.mm.ss") + ".jpg"
-                }));
-            }
+            ReceptionForm.TakePhoto(this, addingReceptionPageViewModel.ReceptionPhotos);
         }
 
-        async void OnGallery(object sender, EventArgs e)
+        void OnGallery(object sender, EventArgs e)
         {
-            await CrossMedia.Current.Initialize();
-            var storageStatus = await CrossPermissions.Current.RequestPermissionAsync<StoragePermission>();
-            if (storageStatus != PermissionStatus.Granted)
-            {
-                await DisplayAlert("Необходимо разрешение для работы с памятью устройства", "Предоставьте разрешение в Настройках устройства", "OK");
-                CrossPermissions.Current.OpenAppSettings();
-            }
-            else if (CrossMedia.Current.IsPickPhotoSupported)
-            {
-                AddPhoto(await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions { PhotoSize = PhotoSize.Small, CompressionQuality = 80 }));
-            }
-        }
-
-        /// <summary>
-        /// The photo is kept in memory as a stream source, the kind the save reads back.
-        /// </summary>
-        void AddPhoto(MediaFile file)
-        {
-            if (file == null)
-                return;
-            var stream = new MemoryStream();
-            file.GetStream().CopyTo(stream);
-            file.Dispose();
-            var bytes = stream.ToArray();
-            var photo = new ReceptionPhoto();
-            photo.xamarinImage.Source = ImageSource.FromStream(() => new MemoryStream(bytes));
-            addingReceptionPageViewModel.ReceptionPhotos.Add(photo);
+            ReceptionForm.PickPhoto(this, addingReceptionPageViewModel.ReceptionPhotos);
         }
 
         void ImageButton_Clicked(object sender, ItemTappedEventArgs e)
@@ -118,29 +68,10 @@ namespace ElbeRel.ReceptionViews
 
         void OnSave(object sender, EventArgs a)
         {
-            if (update)
-                reception = DataStorage.CurrentReception;
-
             reception.ReceptionBegin = receptionDateView.ReceptionBegin;
             reception.ReceptionTimeBegin = receptionDateView.ReceptionTimeBegin;
             reception.ReceptionTimeEnd = receptionDateView.ReceptionTimeEnd;
-
-            var picture = reception.ClinicalPicture;
-            picture.DamageType = clinicalPictureView.DamageType;
-            picture.Prevalence = clinicalPictureView.Prevalence;
-            picture.Localization = clinicalPictureView.Localization;
-            picture.PrimaryME = clinicalPictureView.PrimaryME;
-            picture.SecondME = clinicalPictureView.SecondME;
-            picture.RashNature = clinicalPictureView.RashNature;
-            picture.Magnitude = clinicalPictureView.Magnitude;
-            picture.Color = clinicalPictureView.Color;
-            picture.Boundary = clinicalPictureView.Boundary;
-            picture.Shape = clinicalPictureView.Shape;
-            picture.Configuration = clinicalPictureView.Configuration;
-            picture.Surface = clinicalPictureView.Surface;
-            picture.Consistency = clinicalPictureView.Consistency;
-            picture.Grouping = clinicalPictureView.Grouping;
-            picture.AdditionalInformation = clinicalPictureView.AdditionalInformation;
+            clinicalPictureView.SaveFields();
 
             reception.AdditionalResearch.GeneralBloodanalysis = additionalResearchView.GeneralBloodanalysis;
             reception.AdditionalResearch.BloodChemistry = additionalResearchView.BloodChemistry;
@@ -161,83 +92,17 @@ namespace ElbeRel.ReceptionViews
             plan.SurgicalExcision = treatmentPlanView.SurgicalExcision;
             plan.DestructiveTherapy = treatmentPlanView.DestructiveTherapy;
 
-            saveOnServer();
-        }
-
-        static string ToBase64(ReceptionPhoto photo)
-        {
-            var memoryStream = new MemoryStream();
-            ((StreamImageSource)photo.PhotoPathReception).Stream(System.Threading.CancellationToken.None).Result.CopyTo(memoryStream);
-            return Convert.ToBase64String(memoryStream.ToArray());
-        }
-
-        /// <summary>
-        /// The sections go in data under the keys Reception.saveData reads. A new visit is added
-        /// first and then gets its photos one by one; an edit sends its photos with it.
-        /// </summary>
-        async void saveOnServer()
-        {
-            var content = new Dictionary<string, object>
+            ReceptionForm.Save(this, reception, update, new
             {
-                { "data", JsonConvert.SerializeObject(new
-                    {
-                        reception.ClinicalPicture,
-                        reception.AdditionalResearch,
-                        reception.Diagnosis,
-                        reception.TreatmentPlan,
-                        reception.ReceptionBegin,
-                        reception.ReceptionTimeBegin,
-                        reception.ReceptionTimeEnd,
-                        reception.request
-                    }) },
-                { "authToken", DermatologService.token }
-            };
-            var photos = addingReceptionPageViewModel.ReceptionPhotos;
-            try
-            {
-                if (update)
-                {
-                    foreach (ReceptionPhoto photo in photos)
-                        photo.img = ToBase64(photo);
-                    content.Add("id", reception.id);
-                    content.Add("dataPhotos", photos);
-                    MetaData meta = await DermatologService.DermatologRestService.UpdateReception(content);
-                    if (meta.Status != 200)
-                    {
-                        await DisplayAlert("Ошибка обновления приёма", meta.Message, "Ok");
-                        return;
-                    }
-                }
-                else
-                {
-                    content.Add("patient_id", DataStorage.CurrentPatient.Id);
-                    MetaData meta = await DermatologService.DermatologRestService.AddReception(content);
-                    if (meta.Status != 200)
-                    {
-                        await DisplayAlert("Ошибка добавления приёма", meta.Message, "Ok");
-                        return;
-                    }
-                    reception.id = meta.id;
-                    DataStorage.CurrentPatient.AddToBeginReception(reception);
-                    foreach (ReceptionPhoto photo in photos)
-                    {
-                        MetaData photoMeta = await DermatologService.DermatologRestService.AddReceptionPhoto(new Dictionary<string, object>
-                        {
-                            { "reception_id", reception.id },
-                            { "img", ToBase64(photo) },
-                            { "authToken", DermatologService.token }
-                        });
-                        if (photoMeta.Status != 200)
-                            await DisplayAlert("Ошибка добавления фото", photoMeta.Message, "Ok");
-                    }
-                }
-                DataStorage.CurrentPatient.UpdateReception(reception, photos);
-                await Navigation.PopAsync();
-            }
-            catch (ApiException)
-            {
-                await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
-            }
+                reception.ClinicalPicture,
+                reception.AdditionalResearch,
+                reception.Diagnosis,
+                reception.TreatmentPlan,
+                reception.ReceptionBegin,
+                reception.ReceptionTimeBegin,
+                reception.ReceptionTimeEnd,
+                reception.request
+            }, addingReceptionPageViewModel.ReceptionPhotos, DataStorage.CurrentPatient.Id);
         }
     }
 }

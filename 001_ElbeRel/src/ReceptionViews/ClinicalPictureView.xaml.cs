@@ -78,5 +78,28 @@ namespace ElbeRel.ReceptionViews
             GroupingPicker.SelectedItem = DataStorage.CurrentReception.ClinicalPicture.Grouping;
             AdditionalInformationEntryClinic.Text = DataStorage.CurrentReception.ClinicalPicture.AdditionalInformation;
         }
+
+        /// <summary>
+        /// The reverse of InitFields: writes the fields into the current reception's picture.
+        /// </summary>
+        public void SaveFields()
+        {
+            var picture = DataStorage.CurrentReception.ClinicalPicture;
+            picture.DamageType = DamageType;
+            picture.Prevalence = Prevalence;
+            picture.Localization = Localization;
+            picture.PrimaryME = PrimaryME;
+            picture.SecondME = SecondME;
+            picture.RashNature = RashNature;
+            picture.Magnitude = Magnitude;
+            picture.Color = Color;
+            picture.Boundary = Boundary;
+            picture.Shape = Shape;
+            picture.Configuration = Configuration;
+            picture.Surface = Surface;
+            picture.Consistency = Consistency;
+            picture.Grouping = Grouping;
+            picture.AdditionalInformation = AdditionalInformation;
+        }
     }
 }
