@@ -296,10 +296,26 @@ public class DoctorsAppTests
         using var phone = SignedIn(doctor);
         phone.Do("tap Мои пациенты", "row PatientsListView 1", "row ReceptionListView 1", "tap Фотографии пациента", "row ReceptionPhotosList 1");
 
-        phone.Do("tap right.png", "tap right.png", "tap left.png");
+        Xamarin.Forms.StreamImageSource Shown() => phone.OnUiThread(() =>
+            (Xamarin.Forms.StreamImageSource)((Xamarin.Forms.Image)((Xamarin.Forms.NavigationPage)phone.App.MainPage).CurrentPage.FindByName("Photo")).Source);
+        byte[] Bytes(Xamarin.Forms.StreamImageSource source)
+        {
+            var bytes = new MemoryStream();
+            source.Stream(CancellationToken.None).Result.CopyTo(bytes);
+            return bytes.ToArray();
+        }
+        var first = Shown();
+        phone.Run("tap right.png");
+        var second = Shown();
+        Assert.NotEqual(Bytes(first), Bytes(second));
+        phone.Run("tap right.png");
+        Assert.Same(second, Shown());
+        phone.Run("tap left.png");
+        Assert.Same(first, Shown());
+
         var analysis = phone.Run("tap Анализ");
 
         Assert.Contains("(PhotoAnalisisPage)", analysis);
-        Assert.Contains("[image Photo]", analysis);
+        Assert.Equal(Bytes(first), Bytes(Shown()));
     }
 }
