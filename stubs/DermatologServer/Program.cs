@@ -81,6 +81,12 @@ public static class Server
             Str(b, "authToken") is string t && s.Tokens.TryGetValue(t, out var w) && w.IsDoctor ? s.Doctors.Find(d => d.Id == w.Id) : null;
         Patient? SignedPatient(JsonObject b) =>
             Str(b, "authToken") is string t && s.Tokens.TryGetValue(t, out var w) && !w.IsDoctor ? s.Patients.Find(p => p.Id == w.Id) : null;
+        // Who signed the call: a doctor, else a patient (both null when neither).
+        (Doctor?, Patient?) Signer(JsonObject b)
+        {
+            var d = SignedDoctor(b);
+            return (d, d == null ? SignedPatient(b) : null);
+        }
         // A doctor may reach their patients' receptions, a patient their own.
         Reception? ReachableReception(Doctor? d, Patient? p, int? id)
         {
@@ -292,8 +298,7 @@ public static class Server
 
         Post("/getReception", b =>
         {
-            Doctor? d = SignedDoctor(b);
-            Patient? p = d == null ? SignedPatient(b) : null;
+            var (d, p) = Signer(b);
             if (d == null && p == null) return Unauthorized();
             var r = ReachableReception(d, p, Int(b, "id"));
             if (r == null) return Results.Json(new JsonObject());
@@ -306,8 +311,7 @@ public static class Server
 
         Post("/updateReception", b =>
         {
-            Doctor? d = SignedDoctor(b);
-            Patient? p = d == null ? SignedPatient(b) : null;
+            var (d, p) = Signer(b);
             if (d == null && p == null) return NeedAuth();
             var r = ReachableReception(d, p, Int(b, "id"));
             if (r == null) return Meta(404, "Запись не найдена");
@@ -348,8 +352,7 @@ public static class Server
 
         Post("/deleteReception", b =>
         {
-            Doctor? d = SignedDoctor(b);
-            Patient? p = d == null ? SignedPatient(b) : null;
+            var (d, p) = Signer(b);
             if (d == null && p == null) return NeedAuth();
             var r = ReachableReception(d, p, Int(b, "id"));
             if (r == null) return Meta(404, "Запись не найдена");
@@ -359,8 +362,7 @@ public static class Server
 
         Post("/addReceptionPhoto", b =>
         {
-            Doctor? d = SignedDoctor(b);
-            Patient? p = d == null ? SignedPatient(b) : null;
+            var (d, p) = Signer(b);
             if (d == null && p == null) return NeedAuth();
             var r = ReachableReception(d, p, Int(b, "reception_id"));
             if (r == null) return Meta(404, "Запись не найдена");
@@ -374,8 +376,7 @@ public static class Server
 
         Post("/getReceptionPhoto", b =>
         {
-            Doctor? d = SignedDoctor(b);
-            Patient? p = d == null ? SignedPatient(b) : null;
+            var (d, p) = Signer(b);
             if (d == null && p == null) return Unauthorized();
             var photo = Int(b, "id") is int id && s.Photos.TryGetValue(id, out var ph) && ReachableReception(d, p, ph.ReceptionId) != null ? ph : null;
             return Results.Json(photo == null ? new JsonObject() : new JsonObject { ["id"] = photo.Id, ["img_path"] = photo.Img });
@@ -384,7 +385,7 @@ public static class Server
         // No analysis model can be had here: the image comes back as the "result".
         Post("/analyzePhoto", b =>
         {
-            if (SignedDoctor(b) == null && SignedPatient(b) == null) return NeedAuth();
+            if (Signer(b) == (null, null)) return NeedAuth();
             var img = Str(b, "img");
             return string.IsNullOrEmpty(img) ? Meta(400, "Нет изображения") : Meta(200, img);
         });

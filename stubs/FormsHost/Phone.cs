@@ -366,18 +366,16 @@ namespace FormsHost
             {
                 case "type":
                 {
-                    var n = Control(nodes, name, "an entry", e => e is Entry || e is Editor || e is SearchBar);
+                    var n = Control(nodes, name, "an entry", e => e is InputView);
                     if (n == null) return;
-                    var view = (VisualElement)n.Element;
-                    if ((view as InputView)?.IsReadOnly == true)
+                    var view = (InputView)n.Element;
+                    if (view.IsReadOnly)
                     {
                         Print($"'{name}' is read-only");
                         return;
                     }
                     Focus(view);
-                    if (view is Entry entry) entry.Text = arg;
-                    else if (view is Editor editor) editor.Text = arg;
-                    else ((SearchBar)view).Text = arg;
+                    view.Text = arg;
                     break;
                 }
                 case "tap":
