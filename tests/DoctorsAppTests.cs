@@ -166,7 +166,7 @@ public class DoctorsAppTests
     {
         var doctor = Clinic.Doctor();
         using var phone = SignedIn(doctor);
-        phone.Do("tap Добавить пациента", "type Surname Кузнецова", "type Name Мария", "type Age 27", "pick SexPicker Женский",
+        phone.Do("tap Добавить пациента", "type Surname Кузнецова", "type Name Мария", "pick SexPicker Женский", "type Age 27",
             "type HealthInsuranceEntry 900-000-000 01", "tap Сгенерировать пароль", "tap gallery.png", Clinic.ImageFile());
         var password = phone.Screen().Split('\n').Single(l => l.StartsWith("entry PasswordEntry: ")).Substring(21);
         Assert.Equal(8, password.Length);
@@ -175,7 +175,8 @@ public class DoctorsAppTests
         Assert.Contains("Кузнецова Мария · Возраст: · 27 лет", list);
         Assert.Equal(200, Clinic.Api.LoginPatient(new Dictionary<string, string> { { "snils", "900-000-000 01" }, { "password", password } }).Result.Status);
 
-        phone.Do("action PatientsListView 1 Изменить", "type Age 28");
+        Assert.Contains("[Сохранить] (disabled)", phone.Do("action PatientsListView 1 Изменить", "type Age "));
+        phone.Do("type Age 28");
         Assert.Contains("Кузнецова Мария · Возраст: · 28 лет", phone.Run("tap Сохранить"));
     }
 

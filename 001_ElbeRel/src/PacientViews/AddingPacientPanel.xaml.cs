@@ -297,6 +297,7 @@ namespace ElbeRel.PacientViews
                     age = age.Replace(".", "").Replace("-", "");
                     Age.Text = age;
                 }
+                CheckEnabledSaveButton();
             }
             catch (Exception exp)
             {
