@@ -215,6 +215,11 @@ public class DoctorsAppTests
 
         Assert.Contains("list #2:\n  1. [image] · 05 March, 2026\n  2. [image] · 05 March, 2026", strip);
         Assert.Contains("(PhotoPage)", phone.Run("row #2 2"));
+
+        phone.Do("back", "toggle ReceptionListView/1", "tap Добавить визит", "tap Диагноз", "type DiagnosisAutoSuggestBox Ак", "pick DiagnosisAutoSuggestBox Акне",
+            "tap Добавить фото", "tap gallery.png", Clinic.ImageFile(), "tap gallery.png", Clinic.ImageFile(), "tap Сохранить", "toggle ReceptionListView/1");
+
+        Assert.Contains("  4. [image", phone.Run("toggle ReceptionListView/2"));
     }
 
     [Fact]

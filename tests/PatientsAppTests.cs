@@ -98,6 +98,7 @@ public class PatientsAppTests
     {
         var doctor = Clinic.Doctor();
         var patient = Clinic.Patient(doctor, "Новикова");
+        Clinic.Visit(doctor, patient, "Акне", new DateTime(2025, 1, 1));
         using var phone = SignedIn(patient);
         phone.Do("tap Новый запрос", "tap Добавить фото", "tap gallery.png", Clinic.ImageFile(),
             "tap Клиническая картина", "tap localizationMultiPicker", "Шея",
@@ -105,9 +106,11 @@ public class PatientsAppTests
 
         phone.Run("tap Сохранить");
 
-        Assert.Contains("Требуется обработка · Запрос", phone.Run("tap История болезни"));
+        var history = phone.Run("tap История болезни");
+        Assert.Contains("Требуется обработка · Запрос", history);
+        Assert.Contains("Визит · Акне", history);
         var withRequests = Clinic.Api.GetPatientsRequests(new Dictionary<string, string> { { "authToken", doctor.Token } }).Result;
-        var sent = Reception(doctor, Clinic.Api.GetPatient(new Dictionary<string, object> { { "id", withRequests.Single().Id }, { "authToken", doctor.Token } }).Result.ReceptionsIds.Single());
+        var sent = Reception(doctor, Clinic.Api.GetPatient(new Dictionary<string, object> { { "id", withRequests.Single().Id }, { "authToken", doctor.Token } }).Result.ReceptionsIds.Max());
         Assert.True(sent.request);
         Assert.Equal("Шея", sent.Localization);
         Assert.Equal("Третий день", sent.SymtomsDescription.AdditionalInformation);

@@ -56,6 +56,7 @@ namespace PatientDerm
                 // call leaves the previous receptions on screen; a failure partway through the
                 // loop leaves a partial list.
                 DataStorage.CurrentPatient.receptions.Clear();
+                DataStorage.CurrentPatient.receptionPhotos.Clear();
                 foreach (int recId in patient.ReceptionsIds)
                 {
                     Dictionary<string, object> data1 = new Dictionary<string, object>
@@ -100,6 +101,7 @@ namespace PatientDerm
                     buffer.saveData();
                     DataStorage.CurrentPatient.AddReception(buffer);
                 }
+                BindingContext = new PatientPageViewModel();
             }
             catch (Refit.ValidationApiException)
             {
@@ -199,8 +201,7 @@ namespace PatientDerm
         {
             base.OnAppearing();
             // loadReceptions is async void and is not awaited, so the flag is reset and the
-            // binding context is set while the load is still running; receptions appear as
-            // AddReception is called for each one.
+            // binding context is set while the load is still running, and again when it ends.
             if (DataStorage.reloadData)
             {
                 loadReceptions();

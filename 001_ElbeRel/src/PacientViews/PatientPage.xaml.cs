@@ -66,6 +66,7 @@ namespace ElbeRel.PacientViews
                 // and added as 9, 5, 3.
                 patient.ReceptionsIds.Sort((x, y) => x.CompareTo(y)*-1);
                 DataStorage.CurrentPatient.receptions.Clear();
+                DataStorage.CurrentPatient.receptionPhotos.Clear();
                 foreach (var receptionId in patient.ReceptionsIds)
                 {
                     var c = new Dictionary<string, object>
@@ -111,6 +112,7 @@ namespace ElbeRel.PacientViews
                         break;
                     DataStorage.CurrentPatient.AddReception(reception);
                 }
+                BindingContext = new PatientPageViewModel();
             }
             catch (Refit.ValidationApiException ex)
             {
@@ -193,8 +195,7 @@ namespace ElbeRel.PacientViews
             if (DataStorage.reloadData)
             {
                 // loadReceptions is async void and is not awaited, so the flag is reset and the
-                // view model is built before the server data arrives; the list fills in as
-                // AddReception runs.
+                // view model is built before the server data arrives, and again when it has.
                 loadReceptions();
                 DataStorage.reloadData = false;
             }

@@ -84,8 +84,9 @@ namespace ElbeRel.ReceptionViews
         /// <summary>
         /// Sends data, whose sections stand under the keys Reception.saveData reads. A new reception
         /// is added first (for patientId when a doctor adds a visit) and then gets its photos one by
-        /// one; an edit sends its photos with it. On success the current patient's history has it and
-        /// the page closes.
+        /// one; an edit sends its photos with it. On success the current patient's history has it, is
+        /// read again from the server (with the ids it gave the photos) when it next appears, and the
+        /// page closes.
         /// </summary>
         public static async void Save(Page page, Reception reception, bool update, object data, ObservableCollection<ReceptionPhoto> photos, int? patientId = null)
         {
@@ -134,6 +135,7 @@ namespace ElbeRel.ReceptionViews
                     }
                 }
                 DataStorage.CurrentPatient.UpdateReception(reception, photos);
+                DataStorage.reloadData = true;
                 await page.Navigation.PopAsync();
             }
             catch (ApiException)
