@@ -17,15 +17,26 @@ static class Clinic
 {
     public record Account(string Login, string Password, string Token, int Id);
 
-    static readonly WebApplication server = StartServer();
+    static WebApplication server = StartServer();
     static int counter;
 
-    static WebApplication StartServer()
+    static WebApplication StartServer(int port = 0)
     {
-        var app = DermatologServer.Server.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        var app = DermatologServer.Server.Build(new[] { "--urls", $"http://127.0.0.1:{port}" });
         app.StartAsync().Wait();
         Environment.SetEnvironmentVariable("DERMATOLOG_URL", app.Urls.First() + "/api");
         return app;
+    }
+
+    /// <summary>
+    /// Runs the step while the server is down, then starts it again, empty, on its port.
+    /// </summary>
+    public static void Outage(Action step)
+    {
+        var port = new Uri(server.Urls.First()).Port;
+        server.StopAsync().Wait();
+        try { step(); }
+        finally { server = StartServer(port); }
     }
 
     public static IDermatologApi Api => server == null ? null : DermatologService.DermatologRestService;

@@ -64,7 +64,9 @@ public class DoctorsAppTests
         var screen = phone.Run("tap Регистрация");
 
         Assert.Contains("Круглов Олег Ильич", screen);
-        Assert.Equal(200, Clinic.Api.Login(new Dictionary<string, string> { { "email", "kruglov@clinic.ru" }, { "password", "abc123" } }).Result.Status);
+        var login = Clinic.Api.Login(new Dictionary<string, string> { { "email", "kruglov@clinic.ru" }, { "password", "abc123" } }).Result;
+        Assert.Equal(200, login.Status);
+        Assert.Contains($"Код {login.id}, Клиника", phone.Run("tap Круглов Олег Ильич"));
     }
 
     [Fact]
@@ -241,8 +243,10 @@ public class DoctorsAppTests
 
         phone.Do("action ReceptionListView 1 Изменить", "tap Диагноз", "type ClinicalDiagnosisEntry Вульгарный псориаз");
         Assert.Equal("L40.4", phone.Screen().Split('\n').Single(l => l.StartsWith("editor ClassSubClassEntry")).Split(' ')[2]);
-        phone.Do("tap Сохранить", "back", "row PatientsListView 1", "row ReceptionListView 1", "tap Диагноз");
+        phone.Do("tap План лечения", "tap destructive_therapyMultiPicker", "Криодеструкция",
+            "tap Сохранить", "back", "row PatientsListView 1", "row ReceptionListView 1", "tap Диагноз");
         Assert.Contains("editor ClinicalDiagnosisEntry: Вульгарный псориаз", phone.Screen());
+        Assert.Contains("Деструктивная терапия\nКриодеструкция (tap)", phone.Run("tap План лечения"));
 
         phone.Do("back", "action ReceptionListView 1 Удалить", "Да");
         Assert.Contains("list ReceptionListView: (empty)", phone.Screen());

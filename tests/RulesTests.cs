@@ -165,6 +165,17 @@ public class RulesTests
     }
 
     [Fact]
+    public void ALostConnectionEndsLoadingSilently()
+    {
+        var doctor = Clinic.Doctor();
+        Clinic.Patient(doctor);
+        using var phone = SignedIn(doctor);
+        phone.Run("tap Мои пациенты");
+
+        Clinic.Outage(() => Assert.DoesNotContain("error:", phone.Run("row PatientsListView 1")));
+    }
+
+    [Fact]
     public void ARememberedLoginThatFailsOpensTheLoginScreenAndIsForgotten()
     {
         var settings = Directory.CreateTempSubdirectory().FullName;

@@ -88,9 +88,9 @@ namespace ElbeRel
                 {
                     DermatologService.token = result.AuthToken;
 
-                    // Replacing MainPage drops this page. The Doctor gets the untrimmed fields and
-                    // the phone as it was sent, with its "+7" prefix.
-                    Application.Current.MainPage = new NavigationPage(new ProfilePageMaster(new Doctor(Name.Text, Surname.Text, Patronymic.Text, EmailAdr.Text, Password.Text, PhoneNumberAdd.Text + PhoneNumber.Text, WorkPlace.Text, position, category, degree)));
+                    // Replacing MainPage drops this page. The Doctor gets the untrimmed fields, the
+                    // phone as it was sent, with its "+7" prefix, and the id the server answered with.
+                    Application.Current.MainPage = new NavigationPage(new ProfilePageMaster(new Doctor(Name.Text, Surname.Text, Patronymic.Text, EmailAdr.Text, Password.Text, PhoneNumberAdd.Text + PhoneNumber.Text, WorkPlace.Text, position, category, degree) { Id = result.id }));
                 }
                 else
                 {

@@ -53,22 +53,21 @@ namespace ElbeRel.ReceptionViews
             if (DataStorage.CurrentReception.ClinicalPicture.Localization != null)
             {
                 // Stored text is split on ", ", so it must be saved with that separator. An item
-                // containing ", " comes back as two items, and an empty string gives one empty
-                // item.
-                localizationMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.Localization.Split(new string[] { ", " }, StringSplitOptions.None));
+                // containing ", " comes back as two items, and an empty string gives no item.
+                localizationMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.Localization.Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries));
             }
             if (DataStorage.CurrentReception.ClinicalPicture.PrimaryME != null)
             {
-                primary_m_eMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.PrimaryME.Split(new string[] { ", " }, StringSplitOptions.None));
+                primary_m_eMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.PrimaryME.Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries));
             }
             if (DataStorage.CurrentReception.ClinicalPicture.SecondME != null)
             {
-                second_m_eMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.SecondME.Split(new string[] { ", " }, StringSplitOptions.None));
+                second_m_eMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.SecondME.Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries));
             }
             MagnitudeEntry.Text = DataStorage.CurrentReception.ClinicalPicture.Magnitude;
             if (DataStorage.CurrentReception.ClinicalPicture.Color != null)
             {
-                colorMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.Color.Split(new string[] { ", " }, StringSplitOptions.None));
+                colorMultiPicker.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<string>(DataStorage.CurrentReception.ClinicalPicture.Color.Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries));
             }
             BoundaryGroup.SelectedIndex = DataStorage.CurrentReception.ClinicalPicture.Boundary;
             ShapePicker.SelectedItem = DataStorage.CurrentReception.ClinicalPicture.Shape;

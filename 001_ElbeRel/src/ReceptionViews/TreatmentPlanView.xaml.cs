@@ -44,11 +44,11 @@ namespace ElbeRel.ReceptionViews
             PhysiotherapyEntry.Text               = DataStorage.CurrentReception.TreatmentPlan.Physiotherapy;
 
             // A null value leaves the existing selection untouched. "a, b" gives ["a", "b"]; an
-            // empty string gives one empty item.
+            // empty string gives no item.
             if (DataStorage.CurrentReception.TreatmentPlan.SurgicalExcision != null)
-                surgical_excisionMultiPicker.SelectedItems = new ObservableCollection<string>( DataStorage.CurrentReception.TreatmentPlan.SurgicalExcision.Split(new string[] {", "}, StringSplitOptions.None) );
+                surgical_excisionMultiPicker.SelectedItems = new ObservableCollection<string>( DataStorage.CurrentReception.TreatmentPlan.SurgicalExcision.Split(new string[] {", "}, StringSplitOptions.RemoveEmptyEntries) );
             if (DataStorage.CurrentReception.TreatmentPlan.DestructiveTherapy != null)
-                destructive_therapyMultiPicker.SelectedItems = new ObservableCollection<string>( DataStorage.CurrentReception.TreatmentPlan.DestructiveTherapy.Split(new string[] { ", " }, StringSplitOptions.None) );
+                destructive_therapyMultiPicker.SelectedItems = new ObservableCollection<string>( DataStorage.CurrentReception.TreatmentPlan.DestructiveTherapy.Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries) );
         }
     }
 }

@@ -23,6 +23,10 @@ namespace ElbeRel.RefitHandler
                     _dermatologRestService = RestService.For<IDermatologApi>
                     (
                         DermURL, new RefitSettings(new NewtonsoftJsonContentSerializer())
+                        {
+                            // A failed connection surfaces as itself, the HttpRequestException the pages catch.
+                            TransportExceptionFactory = (request, exception, cancellationToken) => exception
+                        }
                     );
                 }
 
