@@ -215,7 +215,7 @@ public class DoctorsAppTests
 
         var strip = phone.Run("toggle ReceptionListView/1");
 
-        Assert.Contains("list #2:\n  1. [image] · 05 March, 2026\n  2. [image] · 05 March, 2026", strip);
+        Assert.Contains("list #2:\n  1. [image: 5 bytes #ad9123] · 05 March, 2026\n  2. [image: 5 bytes #871923] · 05 March, 2026", strip);
         Assert.Contains("(PhotoPage)", phone.Run("row #2 2"));
 
         phone.Do("back", "toggle ReceptionListView/1", "tap Добавить визит", "tap Диагноз", "type DiagnosisAutoSuggestBox Ак", "pick DiagnosisAutoSuggestBox Акне",
@@ -239,7 +239,8 @@ public class DoctorsAppTests
             "tap Добавить фото", "tap gallery.png", Clinic.ImageFile());
 
         var card = phone.Run("tap Сохранить");
-        Assert.Contains("Визит · Псориаз · Лицо · Улучшение · 03 February, 2026/09:15-09:45", card);
+        Assert.Contains("[image: 11 bytes #7f47b7] · checkbox: off · Визит · Псориаз · Лицо · Улучшение", card);
+        Assert.Contains("03 February, 2026/09:15-09:45", card);
 
         phone.Do("action ReceptionListView 1 Изменить", "tap Диагноз", "type ClinicalDiagnosisEntry Вульгарный псориаз");
         Assert.Equal("L40.4", phone.Screen().Split('\n').Single(l => l.StartsWith("editor ClassSubClassEntry")).Split(' ')[2]);

@@ -83,7 +83,7 @@ public class PatientsAppTests
         var history = phone.Run("tap История болезни");
         Assert.Contains("Требуется обработка · Запрос", history);
         Assert.Contains("Визит · Витилиго · ", history);
-        Assert.Contains("[image] · 01 June, 2025", phone.Run("toggle ReceptionListView/2"));
+        Assert.Contains("[image: 5 bytes #ad9123] · 01 June, 2025", phone.Run("toggle ReceptionListView/2"));
         phone.Do("tap filter.png", "date DataPickerDateBegin 2026-01-01", "toggle DataBegin");
         Assert.DoesNotContain("Витилиго", phone.Run("back"));
         phone.Do("tap filter.png", "tap Сбросить", "back");

@@ -62,11 +62,11 @@ namespace FormsHost
                     return;
                 case ImageButton imageButton:
                     node.Text = ImageName(imageButton.Source);
-                    node.Line = Image("image button", name, node.Text) + disabled;
+                    node.Line = Image("image button", name, node.Text ?? Content(imageButton.Source)) + disabled;
                     return;
                 case Image image:
                     node.Text = ImageName(image.Source);
-                    node.Line = Image("image", name, node.Text) + Tap(e);
+                    node.Line = Image("image", name, node.Text ?? Content(image.Source)) + Tap(e);
                     return;
                 case Entry entry:
                     node.Line = Field("entry", name, entry.Text, entry.Placeholder, entry.IsPassword) + disabled
@@ -185,6 +185,17 @@ namespace FormsHost
                     return parts.Length > 2 ? parts[parts.Length - 2] + "." + parts[parts.Length - 1] : resource;
                 default: return null;
             }
+        }
+
+        // A picture read from a stream without a name: its size and the start of its SHA-256.
+        static string Content(ImageSource source)
+        {
+            if (!(source is StreamImageSource stream)) return null;
+            var bytes = new System.IO.MemoryStream();
+            try { stream.Stream(System.Threading.CancellationToken.None).Result.CopyTo(bytes); }
+            catch (Exception) { return "unreadable"; }
+            var hash = System.Security.Cryptography.SHA256.HashData(bytes.ToArray());
+            return $"{bytes.Length} bytes #{Convert.ToHexString(hash, 0, 3).ToLowerInvariant()}";
         }
 
         // ImageSource.FromResource keeps the resource name in the closure of its stream delegate.
