@@ -108,9 +108,11 @@ namespace ElbeRel.Model
             ReceptionBegin = DateTime.Now;
             ReceptionTimeBegin = new TimeSpan(ReceptionBegin.Hour, ReceptionBegin.Minute, ReceptionBegin.Second);
             ReceptionTimeEnd = new TimeSpan(ReceptionBegin.Hour, ReceptionBegin.Minute, ReceptionBegin.Second);
-            // TimeSpan can pass 24 hours. A 23:45 start ends at 1.00:15, whose Hours is 0, so Time
-            // shows "23:45-00:15".
+            // A time picker holds less than 24 hours, so the slot ends at 23:59:59 at the latest: a
+            // 23:45 start ends at 23:59:59, not at 1.00:15.
             ReceptionTimeEnd += TimeSpan.FromMinutes(defaultReceptionTime);
+            if (ReceptionTimeEnd.Days > 0)
+                ReceptionTimeEnd = new TimeSpan(23, 59, 59);
             Diagnosis = new Diagnosis();
         }
         /// <summary>
