@@ -39,6 +39,16 @@ static class Clinic
         finally { server = StartServer(port); }
     }
 
+    /// <summary>
+    /// Runs the commands on the phone while the server is down; gives back the last screen.
+    /// </summary>
+    public static string Offline(this Phone phone, params string[] commands)
+    {
+        string screen = null;
+        Outage(() => screen = phone.Do(commands));
+        return screen;
+    }
+
     public static IDermatologApi Api => server == null ? null : DermatologService.DermatologRestService;
 
     public static Account Doctor(string surname = "Иванов")

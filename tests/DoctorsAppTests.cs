@@ -29,6 +29,13 @@ public class DoctorsAppTests
         var screen = again.Screen();
         Assert.Contains("=== ProfilePageMaster ===", screen);
         Assert.Contains("Соколов Иван Петрович", screen);
+        Clinic.Outage(() =>
+        {
+            using var offline = Clinic.Open("ElbeRel", settings);
+            var start = offline.Screen();
+            Assert.DoesNotContain("error:", start);
+            Assert.Contains("entry Login: " + doctor.Login, start);
+        });
     }
 
     [Fact]
@@ -47,6 +54,10 @@ public class DoctorsAppTests
         var screen = phone.Do("type Password " + doctor.Password, "tap Войти");
 
         Assert.Contains("Беляев Иван Петрович", screen);
+        using var offline = Clinic.Open("ElbeRel");
+        Assert.DoesNotContain("error:", offline.Offline("type Login " + doctor.Login, "type Password " + doctor.Password, "tap Войти"));
+        Assert.Equal("Отсутствует связь с сервером", offline.Pending.Message);
+        Assert.DoesNotContain("(disabled)", offline.Run("Ok").Split('\n').Single(l => l.StartsWith("[Войти]")));
     }
 
     [Fact]
@@ -60,6 +71,10 @@ public class DoctorsAppTests
         var form = phone.Run("type PasswordConfirmation abc123");
         Assert.Contains("entry PhoneNumber: (903) 123-45-67", form);
         Assert.DoesNotContain("(disabled)", form.Split('\n').Last(l => l.Contains("[Регистрация]")));
+
+        Assert.DoesNotContain("error:", phone.Offline("tap Регистрация"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        Assert.DoesNotContain("(disabled)", phone.Run("Ok").Split('\n').Last(l => l.Contains("[Регистрация]")));
 
         var screen = phone.Run("tap Регистрация");
 
@@ -125,6 +140,9 @@ public class DoctorsAppTests
         var saved = Clinic.Api.GetDoctorInfo(new Dictionary<string, string> { { "authToken", doctor.Token } }).Result;
         Assert.Equal("Орлов", saved.Surname);
         Assert.NotNull(saved.img);
+        phone.Run("tap Pencil-128.png");
+        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
     }
 
     [Fact]
@@ -140,6 +158,9 @@ public class DoctorsAppTests
         Assert.Contains("\n555\n", screen);
         var saved = Clinic.Api.GetDoctorInfo(new Dictionary<string, string> { { "authToken", doctor.Token } }).Result;
         Assert.Equal("10-2020", saved.DiplomaHESerialNumber);
+        phone.Run("tap Pencil-128.png/2");
+        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
     }
 
     [Fact]
@@ -180,6 +201,10 @@ public class DoctorsAppTests
         Assert.Contains("[Сохранить] (disabled)", phone.Do("action PatientsListView 1 Изменить", "type Age "));
         phone.Do("type Age 28");
         Assert.Contains("Кузнецова Мария · Возраст: · 28 лет", phone.Run("tap Сохранить"));
+        phone.Run("action PatientsListView 1 Изменить");
+        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        Assert.DoesNotContain("(disabled)", phone.Run("Ok").Split('\n').Single(l => l.StartsWith("[Сохранить]")));
     }
 
     [Fact]
@@ -195,6 +220,10 @@ public class DoctorsAppTests
 
         Assert.DoesNotContain("Удалова", phone.Screen());
         Assert.Empty(Clinic.Api.GetPatientList(new Dictionary<string, string> { { "authToken", doctor.Token }, { "dateStart", DateTime.MinValue.ToString() }, { "dateEnd", DateTime.MaxValue.ToString() } }).Result);
+        Clinic.Patient(doctor, "Офлайнова");
+        phone.Do("back", "tap Мои пациенты");
+        Assert.DoesNotContain("error:", phone.Offline("action PatientsListView 1 Удалить", "Да"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
     }
 
     [Fact]
@@ -251,6 +280,13 @@ public class DoctorsAppTests
 
         phone.Do("back", "action ReceptionListView 1 Удалить", "Да");
         Assert.Contains("list ReceptionListView: (empty)", phone.Screen());
+
+        phone.Do("tap Добавить визит", "tap Сохранить");
+        Assert.DoesNotContain("error:", phone.Offline("action ReceptionListView 1 Удалить", "Да"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.Do("Ok", "tap Добавить визит");
+        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
     }
 
     [Fact]
@@ -282,6 +318,7 @@ public class DoctorsAppTests
         var patient = Clinic.Patient(doctor, "Жалобина");
         Clinic.Patient(doctor, "Здоровых");
         Clinic.Request(patient, "Зуд", photos: 1);
+        Clinic.Visit(doctor, patient, "Экзема", DateTime.Now);
         using var phone = SignedIn(doctor);
 
         var requests = phone.Run("tap Запросы");
@@ -296,6 +333,12 @@ public class DoctorsAppTests
         var card = phone.Do("back", "back", "tap Мои пациенты", "row PatientsListView 2");
 
         Assert.Contains("Требуется визит · Запрос · Дерматит", card);
+        phone.Run("row ReceptionListView 2");
+        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.Do("Ok", "back", "back", "back");
+        Assert.DoesNotContain("error:", phone.Offline("tap Запросы"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
     }
 
     [Fact]
@@ -328,5 +371,10 @@ public class DoctorsAppTests
 
         Assert.Contains("(PhotoAnalisisPage)", analysis);
         Assert.Equal(Bytes(first), Bytes(Shown()));
+        Assert.Contains("(PhotoAnalisisPage)", phone.Do("back", "tap Анализ"));
+        phone.Run("back");
+        Assert.DoesNotContain("error:", phone.Offline("tap Анализ"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        Assert.DoesNotContain("(disabled)", phone.Run("Ok").Split('\n').Single(l => l.StartsWith("[Анализ]")));
     }
 }

@@ -36,6 +36,13 @@ public class PatientsAppTests
         var screen = again.Screen();
         Assert.Contains("=== ProfilePageMaster ===", screen);
         Assert.Contains("Светлова Анна", screen);
+        Clinic.Outage(() =>
+        {
+            using var offline = Clinic.Open("PatientDerm", settings);
+            var start = offline.Screen();
+            Assert.DoesNotContain("error:", start);
+            Assert.Contains("entry Login: " + patient.Login, start);
+        });
     }
 
     [Fact]
@@ -55,6 +62,10 @@ public class PatientsAppTests
 
         Assert.Contains("Ветрова Анна", menu);
         Assert.Single(phone.Alerts, a => a.Title == "Пользовательское соглашение");
+        using var offline = Clinic.Open("PatientDerm");
+        Assert.DoesNotContain("error:", offline.Offline("type Login " + patient.Login, "type Password " + patient.Password, "tap Войти", "Да"));
+        Assert.Equal("Отсутствует связь с сервером", offline.Pending.Message);
+        Assert.DoesNotContain("(disabled)", offline.Run("Ok").Split('\n').Single(l => l.StartsWith("[Войти]")));
     }
 
     [Fact]
@@ -69,6 +80,9 @@ public class PatientsAppTests
         phone.Do("tap " + doctor.Login, "tap +7(912) 345-67-89");
 
         Assert.Equal(new[] { "mailto:" + doctor.Login, "tel:+79123456789" }, phone.Opened);
+        phone.Run("back");
+        Assert.DoesNotContain("error:", phone.Offline("tap Мои врачи"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
     }
 
     [Fact]
@@ -145,6 +159,8 @@ public class PatientsAppTests
 
         var history = phone.Do("action ReceptionListView 1 Удалить", "Да");
         Assert.Equal(2, history.Split('\n').Count(l => l.Contains("(actions: Уточнить, Удалить)")));
+        Assert.DoesNotContain("error:", phone.Offline("action ReceptionListView 1 Удалить", "Да"));
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
     }
 
     [Fact]

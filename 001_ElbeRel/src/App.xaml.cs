@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using System.Net;
+using System.Net.Http;
 using Plugin.Connectivity;
 
 [assembly: XamlCompilation(XamlCompilationOptions.Compile)]
@@ -114,7 +115,8 @@ namespace ElbeRel
         /// <summary>
         /// Signs in with the saved email and password and blocks until the response arrives.
         /// Missing credentials or a non-200 status clear the save-login flag, so the next start
-        /// opens the login screen.
+        /// opens the login screen. A failed request, or a doctor that can't be fetched, opens the
+        /// login screen too and keeps the flag, as an offline start does.
         /// </summary>
         private void Authorization()
         {
@@ -130,7 +132,8 @@ namespace ElbeRel
                                 };
 
                         Task<MetaData> task = DermatologService.DermatologRestService.Login(user);
-                        task.Wait();
+                        // GetResult throws the request's own exception, which the catches below match.
+                        task.GetAwaiter().GetResult();
                         MetaData respRoot = task.Result;
 
                         if (respRoot.Status == 200)
@@ -168,6 +171,10 @@ namespace ElbeRel
                 {
 
                 }
+                catch (HttpRequestException ex)
+                {
+
+                }
 
             }
             else
@@ -177,6 +184,9 @@ namespace ElbeRel
                 MainPage = new NavigationPage(new MainPage())
                 { BarBackgroundColor = Color.FromHex("#B2B2B2"), BarTextColor = Color.White };
             }
+            if (MainPage == null)
+                MainPage = new NavigationPage(new MainPage())
+                { BarBackgroundColor = Color.FromHex("#B2B2B2"), BarTextColor = Color.White };
         }
     }
 }

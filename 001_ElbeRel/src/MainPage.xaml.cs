@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using Plugin.Connectivity;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
@@ -73,7 +74,7 @@ namespace ElbeRel
             catch (Exception e)
             {
                 Exception error = e is AggregateException && e.InnerException != null ? e.InnerException : e;
-                if (error is ValidationApiException || error is ApiException)
+                if (error is ValidationApiException || error is ApiException || error is HttpRequestException)
                 {
                     DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                     loading.IsRunning = false;
@@ -122,7 +123,7 @@ namespace ElbeRel
                     }
                     catch (Exception e)
                     {
-                        if (e is ValidationApiException || e is ApiException)
+                        if (e is ValidationApiException || e is ApiException || e is HttpRequestException)
                         {
                             await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                             loading.IsRunning = false;

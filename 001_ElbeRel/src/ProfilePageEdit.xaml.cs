@@ -232,7 +232,8 @@ namespace ElbeRel
             {
                 MemoryStream stream = new MemoryStream();
 
-                file.GetStream().CopyTo(stream);
+                using (var fileStream = file.GetStream())
+                    fileStream.CopyTo(stream);
 
                 Fields.Add("userpic", Convert.ToBase64String(stream.ToArray()));
             }
@@ -254,8 +255,8 @@ namespace ElbeRel
                     {
                         MemoryStream memoryStream = new MemoryStream();
 
-                        file.GetStream().CopyTo(memoryStream);
-                        file.GetStream().Dispose();
+                        using (var fileStream = file.GetStream())
+                            fileStream.CopyTo(memoryStream);
 
                         // The factory builds a new stream on each call, so the image source can be
                         // loaded more than once.
@@ -277,6 +278,11 @@ namespace ElbeRel
             catch (Refit.ApiException apiEx)
             {
                 _ = apiEx;
+                await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+            }
+            catch (System.Net.Http.HttpRequestException httpEx)
+            {
+                _ = httpEx;
                 await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }
 

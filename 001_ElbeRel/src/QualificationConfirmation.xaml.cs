@@ -92,6 +92,10 @@ namespace ElbeRel
             {
                 await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }
+            catch (System.Net.Http.HttpRequestException exc)
+            {
+                await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+            }
         }
 
 

@@ -5,6 +5,7 @@ using Plugin.InputKit.Shared.Controls;
 using Refit;
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -101,9 +102,9 @@ namespace ElbeRel
             }
             catch (Exception e)
             {
-                // Only Refit API exceptions restore the button and indicator and show the
-                // connection alert.
-                if (e is ValidationApiException || e is ApiException)
+                // Refit API exceptions and a failed connection restore the button and indicator and
+                // show the connection alert.
+                if (e is ValidationApiException || e is ApiException || e is HttpRequestException)
                 {
                     loading.IsRunning = false;
                     RegistrationButton.IsEnabled = true;

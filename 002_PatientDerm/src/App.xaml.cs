@@ -5,6 +5,7 @@ using Plugin.Connectivity;
 using Refit;
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -35,13 +36,14 @@ namespace PatientDerm
                 {
                     { "authToken", DermatologService.token }
                 };
-                doctor = DermatologService.DermatologRestService.GetPatientInfo(requestData).Result;
+                doctor = DermatologService.DermatologRestService.GetPatientInfo(requestData).GetAwaiter().GetResult();
                 if (!string.IsNullOrEmpty(doctor.img))
                     doctor.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream
                         (Convert.FromBase64String(doctor.img)));
             }
             catch (ValidationApiException e) { }
             catch (ApiException ae) { }
+            catch (HttpRequestException he) { }
             return doctor;
         }
         private void Authorization()
@@ -57,7 +59,7 @@ namespace PatientDerm
                              { "snils", Settings.LastUsedEmail },
                              { "password", Settings.LastUsedPassword }
                         };
-                        var response = DermatologService.DermatologRestService.LoginPatient(requestData).Result;
+                        var response = DermatologService.DermatologRestService.LoginPatient(requestData).GetAwaiter().GetResult();
                         if (response.Status == 200)
                         {
                             DermatologService.token = response.AuthToken;
@@ -87,6 +89,7 @@ namespace PatientDerm
                 }
                 catch (ValidationApiException e) { }
                 catch (ApiException ae) { }
+                catch (HttpRequestException he) { }
             }
             if (MainPage == null)
                 MainPage = new NavigationPage(new MainPage())

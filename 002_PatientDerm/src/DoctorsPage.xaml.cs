@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using ElbeRel;
 using ElbeRel.Model;
 using static ElbeRel.Singletones.CurrentDataStorage;
@@ -32,9 +33,9 @@ namespace PatientDerm
                     {"id", DataStorage.CurrentPatient.Id},
                     {"authToken" , ElbeRel.RefitHandler.DermatologService.token}
                 };
-                // .Result blocks on the Refit call. Failures surface wrapped in
-                // AggregateException, which neither catch clause below matches.
-                doc = ElbeRel.RefitHandler.DermatologService.DermatologRestService.GetDoctor(patientId).Result;
+                // GetResult blocks on the Refit call and throws its own exception, unwrapped, for
+                // the catch clauses below.
+                doc = ElbeRel.RefitHandler.DermatologService.DermatologRestService.GetDoctor(patientId).GetAwaiter().GetResult();
 
                 // doc.img holds base64 image data. The factory re-decodes it each time the image
                 // source opens a stream.
@@ -49,6 +50,10 @@ namespace PatientDerm
                 DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }
             catch (ApiException)
+            {
+                DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+            }
+            catch (HttpRequestException)
             {
                 DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }

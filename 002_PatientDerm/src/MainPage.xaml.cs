@@ -6,6 +6,7 @@ using ElbeRel.Utils;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Net.Http;
 using System.Reflection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -63,7 +64,7 @@ namespace PatientDerm
 			catch (Exception e)
 			{
 				Exception inner = e is AggregateException && e.InnerException != null ? e.InnerException : e;
-				if (inner is Refit.ValidationApiException || inner is Refit.ApiException)
+				if (inner is Refit.ValidationApiException || inner is Refit.ApiException || inner is HttpRequestException)
 				{
 					DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
 					loading.IsRunning = false;
@@ -107,6 +108,11 @@ namespace PatientDerm
                                 {
                                     Application.Current.MainPage = new NavigationPage(new ProfilePageMaster(docInfo));
                                 }
+                                else
+                                {
+                                    loading.IsRunning = false;
+                                    Autorization.IsEnabled = true;
+                                }
 
 
                             }
@@ -120,7 +126,7 @@ namespace PatientDerm
                     }
                     catch (Exception exp)
                     {
-                        if (exp is Refit.ValidationApiException || exp is Refit.ApiException)
+                        if (exp is Refit.ValidationApiException || exp is Refit.ApiException || exp is HttpRequestException)
                         {
                             await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                             loading.IsRunning = false;

@@ -190,6 +190,11 @@ namespace PatientDerm
                     await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                     return;
                 }
+                catch (System.Net.Http.HttpRequestException)
+                {
+                    await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+                    return;
+                }
             }
             else
             {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Net.Http;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
 using static ElbeRel.Singletones.CurrentDataStorage;
@@ -195,8 +196,9 @@ namespace ElbeRel.PacientViews
             {
                 MemoryStream streamForBase64 = new MemoryStream();
                 // The photo stream is read once here for upload and again after a successful save;
-                // each call to GetStream is used as a fresh stream from the start.
-                file.GetStream().CopyTo(streamForBase64);
+                // each call to GetStream opens a fresh stream from the start, closed once read.
+                using (var fileStream = file.GetStream())
+                    fileStream.CopyTo(streamForBase64);
                 parameters.Add("userpic", Convert.ToBase64String(streamForBase64.ToArray()));
             }
             else
@@ -219,8 +221,8 @@ namespace ElbeRel.PacientViews
                         if (file != null)
                         {
                             MemoryStream stream = new MemoryStream();
-                            file.GetStream().CopyTo(stream);
-                            file.GetStream().Dispose();
+                            using (var fileStream = file.GetStream())
+                                fileStream.CopyTo(stream);
                             // The factory runs each time the image is loaded, so it wraps the
                             // captured buffer in a new stream per call instead of reusing one
                             // already-read stream. GetBuffer may include unused capacity past the
@@ -248,8 +250,8 @@ namespace ElbeRel.PacientViews
                         if (file != null)
                         {
                             MemoryStream stream = new MemoryStream();
-                            file.GetStream().CopyTo(stream);
-                            file.GetStream().Dispose();
+                            using (var fileStream = file.GetStream())
+                                fileStream.CopyTo(stream);
                             patient.xamarinImage.Source = ImageSource.FromStream(() => new MemoryStream(stream.GetBuffer()));
                         }
                         DataStorage.CurrentDoctor.AddPatient(patient, true);
@@ -265,9 +267,10 @@ namespace ElbeRel.PacientViews
             }
             catch (Exception ex)
             {
-                // Only Refit API failures restore the button and show a connection alert; any
-                // other exception leaves the spinner running and the Save button disabled.
-                if(ex is ValidationApiException || ex is ApiException)
+                // Refit API failures and a failed connection restore the button and show a
+                // connection alert; any other exception leaves the spinner running and the Save
+                // button disabled.
+                if(ex is ValidationApiException || ex is ApiException || ex is HttpRequestException)
                 {
                     this.loading.IsRunning = false;
                     this.SaveButton.IsEnabled = true;

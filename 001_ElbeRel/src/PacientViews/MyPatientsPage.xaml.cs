@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
 using static ElbeRel.Singletones.CurrentDataStorage;
@@ -56,6 +57,10 @@ namespace ElbeRel.PacientViews
                     await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                 }
                 catch (ApiException ae)
+                {
+                    await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+                }
+                catch (HttpRequestException he)
                 {
                     await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                 }
@@ -126,8 +131,9 @@ namespace ElbeRel.PacientViews
             }
             catch (Exception e)
             {
-                // Only Refit API errors get an alert; every other exception is swallowed here.
-                if (e is ValidationApiException || e is ApiException)
+                // Only Refit API errors and a failed connection get an alert; every other exception
+                // is swallowed here.
+                if (e is ValidationApiException || e is ApiException || e is HttpRequestException)
                 {
                     await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                 }

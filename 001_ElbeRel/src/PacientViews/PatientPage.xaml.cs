@@ -105,11 +105,10 @@ namespace ElbeRel.PacientViews
                     }
 
                     reception.saveData();
-                    // In request mode the loop stops at the first reception that is not a request,
-                    // so every reception after it in the sorted order is skipped, not only the
-                    // non-request one.
+                    // In request mode a reception that is not a request is skipped; the loop goes on
+                    // with the rest.
                     if (requestsOnly && !reception.request)
-                        break;
+                        continue;
                     DataStorage.CurrentPatient.AddReception(reception);
                 }
                 BindingContext = new PatientPageViewModel();
@@ -176,6 +175,10 @@ namespace ElbeRel.PacientViews
                     await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                 }
                 catch (Refit.ApiException ex)
+                {
+                    await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+                }
+                catch (HttpRequestException ex)
                 {
                     await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
                 }

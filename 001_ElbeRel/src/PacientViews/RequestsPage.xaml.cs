@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
 using static ElbeRel.Singletones.CurrentDataStorage;
@@ -63,6 +64,10 @@ namespace ElbeRel.PacientViews
                 await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }
             catch (ApiException apiException)
+            {
+                await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+            }
+            catch (HttpRequestException httpException)
             {
                 await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }

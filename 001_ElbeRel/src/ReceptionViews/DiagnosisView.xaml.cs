@@ -62,9 +62,8 @@ namespace ElbeRel.ReceptionViews
             // the restored form and class survive.
             if (!string.IsNullOrEmpty(DiagnosisAutoSuggestBox.Text))
             {
-                // Contains matches the diagnosis text anywhere in the line, not only in its
-                // diagnosis field.
-                var temp = classForm.Where(x => x.Contains(DiagnosisAutoSuggestBox.Text)).ToList();
+                // Only lines whose diagnosis field is the whole text match.
+                var temp = classForm.Where(x => x.Contains("|" + DiagnosisAutoSuggestBox.Text + "|")).ToList();
                 disease_form.Clear();
                 foreach (var item in temp)
                 {
@@ -136,7 +135,7 @@ namespace ElbeRel.ReceptionViews
             // the form list then stays as it was.
             if (args.ChosenSuggestion != null)
             {
-                var temp = classForm.Where(x => x.Contains(sender.Text)).ToList();
+                var temp = classForm.Where(x => x.Contains("|" + sender.Text + "|")).ToList();
                 disease_form.Clear();
                 foreach (var item in temp)
                 {
@@ -172,9 +171,9 @@ namespace ElbeRel.ReceptionViews
         {
             if (args.ChosenSuggestion != null)
             {
-                // Takes the first line containing the form text in any field. When nothing
-                // matches, the class stays empty because typing already cleared it.
-                var temp = classForm.Find(x => x.Contains(FormAutoSuggestBox.Text));
+                // Takes the line of the chosen diagnosis and form. When nothing matches, the class
+                // stays empty because typing already cleared it.
+                var temp = classForm.Find(x => x.EndsWith("|" + DiagnosisAutoSuggestBox.Text + "|" + FormAutoSuggestBox.Text));
 
                 if (temp != null)
                 {

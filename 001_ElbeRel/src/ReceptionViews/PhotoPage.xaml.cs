@@ -53,6 +53,7 @@ namespace ElbeRel.ReceptionViews
         {
             base.OnAppearing();
             loading.IsRunning = false;
+            AnalizeButton.IsEnabled = true;
         }
         private async void OnAnalyze(object sender, EventArgs a)
         {
@@ -61,9 +62,9 @@ namespace ElbeRel.ReceptionViews
             // Only a stream-backed source can be sent. The cast throws for any other kind of
             // source.
             var image = (StreamImageSource)Photo.Source;
-            var imgStream = image.Stream(new System.Threading.CancellationToken()).Result;
+            using var imgStream = image.Stream(new System.Threading.CancellationToken()).Result;
 
-            MemoryStream ms = new MemoryStream();
+            using MemoryStream ms = new MemoryStream();
             imgStream.CopyTo(ms);
             var imgStringBase64 = Convert.ToBase64String(ms.ToArray());
 
@@ -85,8 +86,8 @@ namespace ElbeRel.ReceptionViews
                 {
                     ImageSource imgSource = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(result.Message)));
                     await Navigation.PushAsync(new PhotoAnalisisPage(imgSource));
-                    // Returns with the spinner still running. OnAppearing stops it when the user
-                    // comes back to this page.
+                    // Returns with the spinner still running and the button disabled. OnAppearing
+                    // stops the one and enables the other when the user comes back to this page.
                     return;
                 }
                 else
@@ -99,8 +100,9 @@ namespace ElbeRel.ReceptionViews
             }
             catch (Exception e)
             {
-                // Only these exception types restore the controls and show the connection alert.
-                if (e is Refit.ValidationApiException || e is ApiException || e is FormatException)
+                // Only these exception types, a failed connection among them, restore the controls
+                // and show the connection alert.
+                if (e is Refit.ValidationApiException || e is ApiException || e is FormatException || e is System.Net.Http.HttpRequestException)
                 {
                     loading.IsRunning = false;
                     AnalizeButton.IsEnabled = true;

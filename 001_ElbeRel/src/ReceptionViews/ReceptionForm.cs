@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Net.Http;
 using ElbeRel.Model;
 using ElbeRel.RefitHandler;
 using Newtonsoft.Json;
@@ -139,6 +140,10 @@ namespace ElbeRel.ReceptionViews
                 await page.Navigation.PopAsync();
             }
             catch (ApiException)
+            {
+                await page.DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
+            }
+            catch (HttpRequestException)
             {
                 await page.DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }

@@ -98,8 +98,8 @@ namespace ElbeRel.ReceptionViews
         }
 
         /// <summary>
-        /// Runs as async void, so only the two Refit exceptions caught below reach the user; the
-        /// caller in OnSave cannot await it or see when the save ends.
+        /// Runs as async void, so only the exceptions caught below (the two Refit ones and a failed
+        /// connection) reach the user; the caller in OnSave cannot await it or see when the save ends.
         /// </summary>
         protected async void updateDataOnServer()
         {
@@ -139,8 +139,8 @@ namespace ElbeRel.ReceptionViews
                         StreamImageSource streamImageSource = (StreamImageSource)photo.PhotoPathReception;
                         System.Threading.CancellationToken cancellationToken = System.Threading.CancellationToken.None;
                         // Blocks on the stream task with .Result inside an async method.
-                        System.IO.Stream stream = streamImageSource.Stream(cancellationToken).Result;
-                        System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+                        using System.IO.Stream stream = streamImageSource.Stream(cancellationToken).Result;
+                        using System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
                         stream.CopyTo(memoryStream);
                         string getBase64String = Convert.ToBase64String(memoryStream.ToArray());
                         photo.img = getBase64String;
@@ -177,8 +177,8 @@ namespace ElbeRel.ReceptionViews
                         {
                             StreamImageSource streamImageSource = (StreamImageSource)photo.PhotoPathReception;
                             System.Threading.CancellationToken cancellationToken = System.Threading.CancellationToken.None;
-                            System.IO.Stream stream = streamImageSource.Stream(cancellationToken).Result;
-                            System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+                            using System.IO.Stream stream = streamImageSource.Stream(cancellationToken).Result;
+                            using System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
                             stream.CopyTo(memoryStream);
                             string getBase64String = Convert.ToBase64String(memoryStream.ToArray());
                             var dictionary = new Dictionary<string, object>
@@ -209,6 +209,10 @@ namespace ElbeRel.ReceptionViews
                 await DisplayAlert("Ошибка соединения", "Отсутствует связь с сервером", "Ok");
             }
             catch (ApiException)
+            {
+                await DisplayAlert("Ошибка соединения", "Отсутствует связь с сервером", "Ok");
+            }
+            catch (HttpRequestException)
             {
                 await DisplayAlert("Ошибка соединения", "Отсутствует связь с сервером", "Ok");
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using ElbeRel.Model;
 using Refit;
 
@@ -24,8 +25,10 @@ namespace ElbeRel.RefitHandler
                     (
                         DermURL, new RefitSettings(new NewtonsoftJsonContentSerializer())
                         {
-                            // A failed connection surfaces as itself, the HttpRequestException the pages catch.
-                            TransportExceptionFactory = (request, exception, cancellationToken) => exception
+                            // A failed connection surfaces as itself, the HttpRequestException the pages catch;
+                            // so does a timeout, which comes as a cancellation that no caller asked for.
+                            TransportExceptionFactory = (request, exception, cancellationToken) =>
+                                exception is OperationCanceledException && !cancellationToken.IsCancellationRequested ? new HttpRequestException(exception.Message, exception) : exception
                         }
                     );
                 }

@@ -22,13 +22,13 @@ namespace ElbeRel.ViewModels
                 }
                 _currentDateTime = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(CurrentDateTimeString));
             }
         }
         public string CurrentDateTimeString
         {
             // The format is a two-digit day, the full month name in the current culture, a comma,
-            // and a four-digit year. Setting CurrentDateTime notifies only CurrentDateTime, not
-            // this string.
+            // and a four-digit year. Setting CurrentDateTime notifies this string too.
             get => _currentDateTime.ToString("dd MMMM, yyyy");
         }
         public ReceptionDatePageViewModel()
