@@ -40,12 +40,28 @@ static class Clinic
     }
 
     /// <summary>
-    /// Runs the commands on the phone while the server is down; gives back the last screen.
+    /// Runs the commands on the phone while the server is down and checks that the phone prints no
+    /// error and tells the lost connection in an alert, which is left for the test to answer.
     /// </summary>
-    public static string Offline(this Phone phone, params string[] commands)
+    public static void AssertToldNoConnection(this Phone phone, params string[] commands)
     {
         string screen = null;
         Outage(() => screen = phone.Do(commands));
+        Assert.DoesNotContain("error:", screen);
+        Assert.Equal("Отсутствует связь с сервером", phone.Pending?.Message);
+    }
+
+    /// <summary>
+    /// The first screen of the app started with the settings while the server is down.
+    /// </summary>
+    public static string StartOffline(string app, string settings)
+    {
+        string screen = null;
+        Outage(() =>
+        {
+            using var phone = Open(app, settings);
+            screen = phone.Screen();
+        });
         return screen;
     }
 

@@ -29,13 +29,9 @@ public class DoctorsAppTests
         var screen = again.Screen();
         Assert.Contains("=== ProfilePageMaster ===", screen);
         Assert.Contains("Соколов Иван Петрович", screen);
-        Clinic.Outage(() =>
-        {
-            using var offline = Clinic.Open("ElbeRel", settings);
-            var start = offline.Screen();
-            Assert.DoesNotContain("error:", start);
-            Assert.Contains("entry Login: " + doctor.Login, start);
-        });
+        var start = Clinic.StartOffline("ElbeRel", settings);
+        Assert.DoesNotContain("error:", start);
+        Assert.Contains("entry Login: " + doctor.Login, start);
     }
 
     [Fact]
@@ -55,8 +51,7 @@ public class DoctorsAppTests
 
         Assert.Contains("Беляев Иван Петрович", screen);
         using var offline = Clinic.Open("ElbeRel");
-        Assert.DoesNotContain("error:", offline.Offline("type Login " + doctor.Login, "type Password " + doctor.Password, "tap Войти"));
-        Assert.Equal("Отсутствует связь с сервером", offline.Pending.Message);
+        offline.AssertToldNoConnection("type Login " + doctor.Login, "type Password " + doctor.Password, "tap Войти");
         Assert.DoesNotContain("(disabled)", offline.Run("Ok").Split('\n').Single(l => l.StartsWith("[Войти]")));
     }
 
@@ -72,8 +67,7 @@ public class DoctorsAppTests
         Assert.Contains("entry PhoneNumber: (903) 123-45-67", form);
         Assert.DoesNotContain("(disabled)", form.Split('\n').Last(l => l.Contains("[Регистрация]")));
 
-        Assert.DoesNotContain("error:", phone.Offline("tap Регистрация"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Регистрация");
         Assert.DoesNotContain("(disabled)", phone.Run("Ok").Split('\n').Last(l => l.Contains("[Регистрация]")));
 
         var screen = phone.Run("tap Регистрация");
@@ -141,8 +135,7 @@ public class DoctorsAppTests
         Assert.Equal("Орлов", saved.Surname);
         Assert.NotNull(saved.img);
         phone.Run("tap Pencil-128.png");
-        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Сохранить");
     }
 
     [Fact]
@@ -159,8 +152,7 @@ public class DoctorsAppTests
         var saved = Clinic.Api.GetDoctorInfo(new Dictionary<string, string> { { "authToken", doctor.Token } }).Result;
         Assert.Equal("10-2020", saved.DiplomaHESerialNumber);
         phone.Run("tap Pencil-128.png/2");
-        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Сохранить");
     }
 
     [Fact]
@@ -202,8 +194,7 @@ public class DoctorsAppTests
         phone.Do("type Age 28");
         Assert.Contains("Кузнецова Мария · Возраст: · 28 лет", phone.Run("tap Сохранить"));
         phone.Run("action PatientsListView 1 Изменить");
-        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Сохранить");
         Assert.DoesNotContain("(disabled)", phone.Run("Ok").Split('\n').Single(l => l.StartsWith("[Сохранить]")));
     }
 
@@ -222,8 +213,7 @@ public class DoctorsAppTests
         Assert.Empty(Clinic.Api.GetPatientList(new Dictionary<string, string> { { "authToken", doctor.Token }, { "dateStart", DateTime.MinValue.ToString() }, { "dateEnd", DateTime.MaxValue.ToString() } }).Result);
         Clinic.Patient(doctor, "Офлайнова");
         phone.Do("back", "tap Мои пациенты");
-        Assert.DoesNotContain("error:", phone.Offline("action PatientsListView 1 Удалить", "Да"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("action PatientsListView 1 Удалить", "Да");
     }
 
     [Fact]
@@ -282,11 +272,9 @@ public class DoctorsAppTests
         Assert.Contains("list ReceptionListView: (empty)", phone.Screen());
 
         phone.Do("tap Добавить визит", "tap Сохранить");
-        Assert.DoesNotContain("error:", phone.Offline("action ReceptionListView 1 Удалить", "Да"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("action ReceptionListView 1 Удалить", "Да");
         phone.Do("Ok", "tap Добавить визит");
-        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Сохранить");
     }
 
     [Fact]
@@ -334,11 +322,9 @@ public class DoctorsAppTests
 
         Assert.Contains("Требуется визит · Запрос · Дерматит", card);
         phone.Run("row ReceptionListView 2");
-        Assert.DoesNotContain("error:", phone.Offline("tap Сохранить"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Сохранить");
         phone.Do("Ok", "back", "back", "back");
-        Assert.DoesNotContain("error:", phone.Offline("tap Запросы"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Запросы");
     }
 
     [Fact]
@@ -373,8 +359,7 @@ public class DoctorsAppTests
         Assert.Equal(Bytes(first), Bytes(Shown()));
         Assert.Contains("(PhotoAnalisisPage)", phone.Do("back", "tap Анализ"));
         phone.Run("back");
-        Assert.DoesNotContain("error:", phone.Offline("tap Анализ"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Анализ");
         Assert.DoesNotContain("(disabled)", phone.Run("Ok").Split('\n').Single(l => l.StartsWith("[Анализ]")));
     }
 }

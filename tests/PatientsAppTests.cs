@@ -36,13 +36,9 @@ public class PatientsAppTests
         var screen = again.Screen();
         Assert.Contains("=== ProfilePageMaster ===", screen);
         Assert.Contains("Светлова Анна", screen);
-        Clinic.Outage(() =>
-        {
-            using var offline = Clinic.Open("PatientDerm", settings);
-            var start = offline.Screen();
-            Assert.DoesNotContain("error:", start);
-            Assert.Contains("entry Login: " + patient.Login, start);
-        });
+        var start = Clinic.StartOffline("PatientDerm", settings);
+        Assert.DoesNotContain("error:", start);
+        Assert.Contains("entry Login: " + patient.Login, start);
     }
 
     [Fact]
@@ -63,8 +59,7 @@ public class PatientsAppTests
         Assert.Contains("Ветрова Анна", menu);
         Assert.Single(phone.Alerts, a => a.Title == "Пользовательское соглашение");
         using var offline = Clinic.Open("PatientDerm");
-        Assert.DoesNotContain("error:", offline.Offline("type Login " + patient.Login, "type Password " + patient.Password, "tap Войти", "Да"));
-        Assert.Equal("Отсутствует связь с сервером", offline.Pending.Message);
+        offline.AssertToldNoConnection("type Login " + patient.Login, "type Password " + patient.Password, "tap Войти", "Да");
         Assert.DoesNotContain("(disabled)", offline.Run("Ok").Split('\n').Single(l => l.StartsWith("[Войти]")));
     }
 
@@ -81,8 +76,7 @@ public class PatientsAppTests
 
         Assert.Equal(new[] { "mailto:" + doctor.Login, "tel:+79123456789" }, phone.Opened);
         phone.Run("back");
-        Assert.DoesNotContain("error:", phone.Offline("tap Мои врачи"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("tap Мои врачи");
     }
 
     [Fact]
@@ -159,8 +153,7 @@ public class PatientsAppTests
 
         var history = phone.Do("action ReceptionListView 1 Удалить", "Да");
         Assert.Equal(2, history.Split('\n').Count(l => l.Contains("(actions: Уточнить, Удалить)")));
-        Assert.DoesNotContain("error:", phone.Offline("action ReceptionListView 1 Удалить", "Да"));
-        Assert.Equal("Отсутствует связь с сервером", phone.Pending.Message);
+        phone.AssertToldNoConnection("action ReceptionListView 1 Удалить", "Да");
     }
 
     [Fact]
