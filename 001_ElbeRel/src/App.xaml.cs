@@ -133,8 +133,7 @@ namespace ElbeRel
 
                         Task<MetaData> task = DermatologService.DermatologRestService.Login(user);
                         // GetResult throws the request's own exception, which the catches below match.
-                        task.GetAwaiter().GetResult();
-                        MetaData respRoot = task.Result;
+                        MetaData respRoot = task.GetAwaiter().GetResult();
 
                         if (respRoot.Status == 200)
                         {
