@@ -31,12 +31,12 @@ namespace ElbeRel
             InitializeComponent();
         }
 
-        private void Button_Clicked(object sender, EventArgs e)
+        private void EditQualification_Clicked(object sender, EventArgs e)
         {
             Navigation.PushAsync(new QualificationConfirmation());
         }
 
-        private void Button_Clicked_1(object sender, EventArgs e)
+        private void EditProfile_Clicked(object sender, EventArgs e)
         {
             Navigation.PushAsync(new ProfilePageEdit(true));
         }

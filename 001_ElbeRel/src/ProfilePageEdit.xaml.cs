@@ -182,7 +182,7 @@ namespace ElbeRel
             }
         }
 
-        private void ImageButton_Clicked_1(object sender, System.EventArgs e)
+        private void OnClearPhoto(object sender, System.EventArgs e)
         {
             ChooseImage.IsVisible = false;
             PickImage.IsVisible = true;

@@ -62,7 +62,7 @@ namespace ElbeRel
             Application.Current.MainPage = new NavigationPage(new MainPage());
         }
 
-        async void OnTapped(object sender, EventArgs e)
+        async void Profile_Clicked(object sender, EventArgs e)
         {
             if (CanNavigate)
             {
@@ -72,7 +72,7 @@ namespace ElbeRel
             }
         }
 
-        void Button_Clicked(object sender, EventArgs e)
+        void Feedback_Clicked(object sender, EventArgs e)
         {
             if (CanNavigate)
             {
@@ -85,7 +85,7 @@ namespace ElbeRel
         /// <summary>
         /// Shared by the patient-number and chat entries, which both open the placeholder page.
         /// </summary>
-        async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        async void InDevelopment_Clicked(object sender, EventArgs e)
         {
             if (CanNavigate)
             {

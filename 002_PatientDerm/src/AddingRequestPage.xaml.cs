@@ -53,12 +53,12 @@ namespace PatientDerm
             ReceptionForm.PickPhoto(this, addingRequestPageViewModel.ReceptionPhotos);
         }
 
-        void ImageButton_Clicked(object sender, ItemTappedEventArgs e)
+        void OnPhotoSelected(object sender, ItemTappedEventArgs e)
         {
             Navigation.PushAsync(new PhotoPage((ReceptionPhoto)e.Item, addingRequestPageViewModel.ReceptionPhotos));
         }
 
-        void ImageButton_Clicked_1(object sender, EventArgs e)
+        void OnDeletePhoto(object sender, EventArgs e)
         {
             addingRequestPageViewModel.ReceptionPhotos.Remove(((ImageButton)sender).BindingContext as ReceptionPhoto);
         }

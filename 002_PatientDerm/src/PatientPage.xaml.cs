@@ -225,7 +225,7 @@ namespace PatientDerm
                 CanNavigate = true;
             }
         }
-        async void ReceptionListView_ItemTapped_1(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
+        async void ReceptionListView_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
             if (CanNavigate)
             {
@@ -242,7 +242,7 @@ namespace PatientDerm
                 CanNavigate = true;
             }
         }
-        async void ImageButton_Clicked(object sender, System.EventArgs e)
+        async void OnFilter(object sender, System.EventArgs e)
         {
             if (CanNavigate)
             {

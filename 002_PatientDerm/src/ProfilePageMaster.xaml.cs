@@ -51,12 +51,12 @@ namespace PatientDerm
             Application.Current.MainPage = new NavigationPage(new MainPage());
         }
 
-        [Obsolete] void Button_Clicked(object sender, EventArgs e)
+        [Obsolete] void Feedback_Clicked(object sender, EventArgs e)
         {
             Device.OpenUri(new Uri(Resource.feedBackURL));
         }
 
-        async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        async void MyDoctors_Clicked(object sender, EventArgs e)
         {
             if (CanNavigate)
             {
@@ -66,7 +66,7 @@ namespace PatientDerm
             }
         }
 
-        async void TapGestureRecognizer_Tapped_1(object sender, EventArgs e)
+        async void DiseaseHistory_Clicked(object sender, EventArgs e)
         {
             if (CanNavigate)
             {

@@ -151,7 +151,7 @@ namespace ElbeRel.PacientViews
         /// Clearing the photo disposes the held media file and nulls it, so the next save sends no
         /// userpic.
         /// </summary>
-        private void ImageButton_Clicked_1(object sender, EventArgs e)
+        private void OnClearPhoto(object sender, EventArgs e)
         {
             // ChooseImage is hidden and PickImage shown so the camera and gallery choices appear
             // again.

@@ -178,7 +178,7 @@ namespace ElbeRel.PacientViews
             }
         }
 
-        private async void ImageButton_Clicked(object sender, EventArgs e)
+        private async void OnFilter(object sender, EventArgs e)
         {
             if (CanNavigate)
             {

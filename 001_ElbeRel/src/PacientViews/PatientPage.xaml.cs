@@ -216,7 +216,7 @@ namespace ElbeRel.PacientViews
             CanNavigate = true;
         }
 
-        private async void ReceptionListView_ItemTapped_1(object sender, ItemTappedEventArgs e)
+        private async void ReceptionListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (!CanNavigate)
                 return;
@@ -229,7 +229,7 @@ namespace ElbeRel.PacientViews
                 await Navigation.PushAsync(new ViewingReceptionPage());
             CanNavigate = true;
         }
-        private async void ImageButton_Clicked(object sender, EventArgs e)
+        private async void OnFilter(object sender, EventArgs e)
         {
             if (!CanNavigate)
                 return;

@@ -56,12 +56,12 @@ namespace ElbeRel.ReceptionViews
             ReceptionForm.PickPhoto(this, addingReceptionPageViewModel.ReceptionPhotos);
         }
 
-        void ImageButton_Clicked(object sender, ItemTappedEventArgs e)
+        void OnPhotoSelected(object sender, ItemTappedEventArgs e)
         {
             Navigation.PushAsync(new PhotoPage((ReceptionPhoto)e.Item, addingReceptionPageViewModel.ReceptionPhotos));
         }
 
-        void ImageButton_Clicked_1(object sender, EventArgs e)
+        void OnDeletePhoto(object sender, EventArgs e)
         {
             addingReceptionPageViewModel.ReceptionPhotos.Remove(((ImageButton)sender).BindingContext as ReceptionPhoto);
         }

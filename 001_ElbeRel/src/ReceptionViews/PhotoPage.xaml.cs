@@ -111,7 +111,7 @@ namespace ElbeRel.ReceptionViews
             }
         }
 
-        private void Button_Clicked(object sender, EventArgs e)
+        private void Previous_Clicked(object sender, EventArgs e)
         {
             if (ReceptionPhotos != null && currentIndex > 0)
             {
@@ -123,7 +123,7 @@ namespace ElbeRel.ReceptionViews
             }
         }
 
-        private void Button_Clicked_1(object sender, EventArgs e)
+        private void Next_Clicked(object sender, EventArgs e)
         {
             // Stops at the last photo. An empty list never steps.
             if (ReceptionPhotos != null && currentIndex < ReceptionPhotos.Count - 1)

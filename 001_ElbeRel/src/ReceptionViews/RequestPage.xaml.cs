@@ -46,12 +46,12 @@ namespace ElbeRel.ReceptionViews
             diagnosisView.InitFields();
         }
 
-        void ImageButton_Clicked(object sender, ItemTappedEventArgs e)
+        void OnPhotoSelected(object sender, ItemTappedEventArgs e)
         {
             Navigation.PushAsync(new PhotoPage((ReceptionPhoto)e.Item, addingReceptionPageViewModel.ReceptionPhotos));
         }
 
-        void ImageButton_Clicked_1(object sender, System.EventArgs e)
+        void OnDeletePhoto(object sender, System.EventArgs e)
         {
             // If sender is not an ImageButton or its binding context is not a ReceptionPhoto, null
             // is passed to Remove.

@@ -134,7 +134,7 @@ namespace ElbeRel.ReceptionViews
         /// The tapped item is cast to ReceptionPhoto, so the list must hold only that type. The
         /// full photo list is passed along with it.
         /// </summary>
-        void ImageButton_Clicked(object sender, ItemTappedEventArgs e)
+        void OnPhotoSelected(object sender, ItemTappedEventArgs e)
         {
             Navigation.PushAsync(new PhotoPage((ReceptionPhoto)e.Item, DataStorage.CurrentReception.receptionPhotos));
         }
