@@ -349,9 +349,9 @@ namespace ElbeRel
         private void MedicalСategory_SelectedIndexChanged(object sender, EventArgs e)
         {
             Picker picker = sender as Picker;
-            // Choosing the item at index 3 clears the selection back to -1, so the picker shows
-            // its title again.
-            if (picker.SelectedIndex == 3)
+            // Choosing "absent" clears the selection back to -1, so the picker shows its title
+            // again.
+            if (picker.SelectedIndex == (int)Model.Enums.Category.Absent)
             {
                 picker.SelectedIndex = -1;
             }
@@ -360,8 +360,8 @@ namespace ElbeRel
         private void AcademicDegree_SelectedIndexChanged(object sender, EventArgs e)
         {
             Picker picker = sender as Picker;
-            // Choosing the item at index 2 clears the selection back to -1.
-            if (picker.SelectedIndex == 2)
+            // Choosing "absent" clears the selection back to -1.
+            if (picker.SelectedIndex == (int)Model.Enums.Degree.Absent)
             {
                 picker.SelectedIndex = -1;
             }

@@ -198,9 +198,9 @@ namespace ElbeRel
         private void MedicalСategory_SelectedIndexChanged(object sender, EventArgs e)
         {
             var picker = sender as Picker;
-            if (picker.SelectedIndex == 3)
+            if (picker.SelectedIndex == (int)Enums.Category.Absent)
             {
-                // Picking the item at index 3 resets the picker to -1, leaving no item selected.
+                // Picking "absent" resets the picker to -1, leaving no item selected.
                 picker.SelectedIndex = -1;
             }
         }
@@ -208,9 +208,9 @@ namespace ElbeRel
         private void AcademicDegree_SelectedIndexChanged(object sender, EventArgs e)
         {
             var picker = sender as Picker;
-            if (picker.SelectedIndex == 2)
+            if (picker.SelectedIndex == (int)Enums.Degree.Absent)
             {
-                // Picking the item at index 2 resets the picker to -1, leaving no item selected.
+                // Picking "absent" resets the picker to -1, leaving no item selected.
                 picker.SelectedIndex = -1;
             }
         }

@@ -1,3 +1,4 @@
+using ElbeRel.Model;
 using ElbeRel.ReceptionViews;
 using static ElbeRel.Singletones.CurrentDataStorage;
 using dotMorten.Xamarin.Forms;
@@ -72,10 +73,10 @@ namespace ElbeRel.PacientViews
 			{
 				switch (DataStorage.CurrentDoctor.doctorFilter.sex)
 				{
-					case 1:
+					case (int)Enums.SexFilter.Male:
 						MaleCheckBox.IsChecked = true;
 						break;
-					case 2:
+					case (int)Enums.SexFilter.Female:
 						FemaleCheckBox.IsChecked = true;
 						break;
 					case 3:
@@ -198,12 +199,12 @@ namespace ElbeRel.PacientViews
 				if (FemaleCheckBox.IsChecked)
 					DataStorage.CurrentDoctor.doctorFilter.sex = 3;
 				else
-					DataStorage.CurrentDoctor.doctorFilter.sex = 1;
+					DataStorage.CurrentDoctor.doctorFilter.sex = (int)Enums.SexFilter.Male;
 			}
 			else
 			{
 				if (FemaleCheckBox.IsChecked)
-					DataStorage.CurrentDoctor.doctorFilter.sex = 2;
+					DataStorage.CurrentDoctor.doctorFilter.sex = (int)Enums.SexFilter.Female;
 				else
 					DataStorage.CurrentDoctor.doctorFilter.sex = 0;
 			}
@@ -216,12 +217,12 @@ namespace ElbeRel.PacientViews
 				if (MaleCheckBox.IsChecked)
 					DataStorage.CurrentDoctor.doctorFilter.sex = 3;
 				else
-					DataStorage.CurrentDoctor.doctorFilter.sex = 2;
+					DataStorage.CurrentDoctor.doctorFilter.sex = (int)Enums.SexFilter.Female;
 			}
 			else
 			{
 				if (MaleCheckBox.IsChecked)
-					DataStorage.CurrentDoctor.doctorFilter.sex = 1;
+					DataStorage.CurrentDoctor.doctorFilter.sex = (int)Enums.SexFilter.Male;
 				else
 					DataStorage.CurrentDoctor.doctorFilter.sex = 0;
 			}
