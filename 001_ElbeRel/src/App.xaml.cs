@@ -95,9 +95,9 @@ namespace ElbeRel
                 var headers = new Dictionary<string, string>{
                     { "authToken", DermatologService.token }};
 
-                Task<Doctor> task2 = DermatologService.DermatologRestService.GetDoctorInfo(headers);
-                task2.Wait();
-                doc = task2.Result;
+                Task<Doctor> task = DermatologService.DermatologRestService.GetDoctorInfo(headers);
+                task.Wait();
+                doc = task.Result;
                 if (!string.IsNullOrEmpty(doc.img))
                 {
                     // The Base64 text is decoded each time the image source asks for its stream.

@@ -94,12 +94,12 @@ namespace ElbeRel
                     {
                         loading.IsRunning = true;
                         Autorization.IsEnabled = false;
-                        var dict = new Dictionary<string, string>
+                        var user = new Dictionary<string, string>
                         {
                             { "email", Login.Text },
                             { "password", Password.Text }
                         };
-                        MetaData meta = await DermatologService.DermatologRestService.Login(dict);
+                        MetaData meta = await DermatologService.DermatologRestService.Login(user);
                         if (meta.Status == 200)
                         {
                             DermatologService.token = meta.AuthToken;
@@ -165,9 +165,9 @@ namespace ElbeRel
 
         private void Switch_Toggled(object sender, ToggledEventArgs e)
         {
-            Switch switch1 = sender as Switch;
-            Settings.LastUsedSaveLoginPassword = switch1.IsToggled;
-            if (switch1.IsToggled)
+            var sw = sender as Switch;
+            Settings.LastUsedSaveLoginPassword = sw.IsToggled;
+            if (sw.IsToggled)
             {
                 Settings.LastUsedEmail = Login.Text;
                 Settings.LastUsedPassword = Password.Text;

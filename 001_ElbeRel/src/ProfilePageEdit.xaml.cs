@@ -73,14 +73,14 @@ namespace ElbeRel
         /// </summary>
         void CheckEnabledButton()
         {
-            var lastname = string.IsNullOrEmpty(Name.Text) ? false : true;
-            var name = string.IsNullOrEmpty(Surname.Text) ? false : true;
-            var patronymic = string.IsNullOrEmpty(Patronymic.Text) ? false : true;
-            var position = Position.SelectedItem == null ? false : true;
+            var name = !string.IsNullOrEmpty(Name.Text);
+            var surname = !string.IsNullOrEmpty(Surname.Text);
+            var patronymic = !string.IsNullOrEmpty(Patronymic.Text);
+            var position = Position.SelectedItem != null;
             var phone = profilePageEditViewModel.Phone.IsValid;
-            var workplace = string.IsNullOrEmpty(WorkPlace.Text) ? false : true;
+            var workplace = !string.IsNullOrEmpty(WorkPlace.Text);
 
-            SaveButton.IsEnabled = lastname && name && patronymic && position && phone && workplace;
+            SaveButton.IsEnabled = name && surname && patronymic && position && phone && workplace;
         }
 
         /// <summary>
@@ -270,19 +270,16 @@ namespace ElbeRel
                     await DisplayAlert("Ошибка авторизации", resp.Message, "Ok");
                 }
             }
-            catch (Refit.ValidationApiException ex)
+            catch (Refit.ValidationApiException)
             {
-                _ = ex;
                 await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }
-            catch (Refit.ApiException apiEx)
+            catch (Refit.ApiException)
             {
-                _ = apiEx;
                 await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }
-            catch (System.Net.Http.HttpRequestException httpEx)
+            catch (System.Net.Http.HttpRequestException)
             {
-                _ = httpEx;
                 await DisplayAlert(Resource.connectionError, Resource.noConnectionWithServer, Resource.ok);
             }
 

@@ -27,24 +27,24 @@ namespace PatientDerm
                     BarTextColor = Color.White
                 };
         }
-        private Patient getCurrentDoctor()
+        private Patient getCurrentPatient()
         {
-            Patient doctor = null;
+            Patient patient = null;
             try
             {
                 var requestData = new Dictionary<string, string>
                 {
                     { "authToken", DermatologService.token }
                 };
-                doctor = DermatologService.DermatologRestService.GetPatientInfo(requestData).GetAwaiter().GetResult();
-                if (!string.IsNullOrEmpty(doctor.img))
-                    doctor.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream
-                        (Convert.FromBase64String(doctor.img)));
+                patient = DermatologService.DermatologRestService.GetPatientInfo(requestData).GetAwaiter().GetResult();
+                if (!string.IsNullOrEmpty(patient.img))
+                    patient.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream
+                        (Convert.FromBase64String(patient.img)));
             }
             catch (ValidationApiException e) { }
             catch (ApiException ae) { }
             catch (HttpRequestException he) { }
-            return doctor;
+            return patient;
         }
         private void Authorization()
         {
@@ -63,7 +63,7 @@ namespace PatientDerm
                         if (response.Status == 200)
                         {
                             DermatologService.token = response.AuthToken;
-                            var patient = getCurrentDoctor();
+                            var patient = getCurrentPatient();
                             if (patient != null)
                                 Current.MainPage = new NavigationPage(new ProfilePageMaster(patient));
                         }

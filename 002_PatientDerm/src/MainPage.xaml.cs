@@ -44,21 +44,21 @@ namespace PatientDerm
 			loading.IsRunning = false;
 		}
 
-		private Patient getCurrentDoctor()
+		private Patient getCurrentPatient()
 		{
-			Patient doctor = null;
+			Patient patient = null;
 
 			try
 			{
-				doctor = DermatologService.DermatologRestService.GetPatientInfo(new Dictionary<string, string>
+				patient = DermatologService.DermatologRestService.GetPatientInfo(new Dictionary<string, string>
 				{
 					{ "authToken", DermatologService.token }
 				}).Result;
 
-				if (!string.IsNullOrEmpty(doctor.img))
+				if (!string.IsNullOrEmpty(patient.img))
 				{
 					
-					doctor.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(doctor.img)));
+					patient.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(patient.img)));
 				}
 			}
 			catch (Exception e)
@@ -71,7 +71,7 @@ namespace PatientDerm
 				}
 			}
 
-			return doctor;
+			return patient;
 		}
 
 		async public void OnAuthorization(object sender, EventArgs a)
@@ -92,21 +92,21 @@ namespace PatientDerm
                             Settings.LastUsedTermsOfUse = true;
                             loading.IsRunning = true;
                             Autorization.IsEnabled = false;
-                            var md = new Dictionary<string, string>
+                            var user = new Dictionary<string, string>
                                 {
                                     { "snils", Login.Text },
                                     { "password", Password.Text }
                                 };
 
-                            MetaData res = await DermatologService.DermatologRestService.LoginPatient(md);
+                            MetaData res = await DermatologService.DermatologRestService.LoginPatient(user);
 
                             if (res.Status == 200)
                             {
                                 DermatologService.token = res.AuthToken;
-                                var docInfo = getCurrentDoctor();
-                                if (docInfo != null)
+                                var patient = getCurrentPatient();
+                                if (patient != null)
                                 {
-                                    Application.Current.MainPage = new NavigationPage(new ProfilePageMaster(docInfo));
+                                    Application.Current.MainPage = new NavigationPage(new ProfilePageMaster(patient));
                                 }
                                 else
                                 {

@@ -59,19 +59,19 @@ namespace PatientDerm
                 DataStorage.CurrentPatient.receptionPhotos.Clear();
                 foreach (int recId in patient.ReceptionsIds)
                 {
-                    Dictionary<string, object> data1 = new Dictionary<string, object>
+                    Dictionary<string, object> receptionData = new Dictionary<string, object>
                     {
                         { "id",  recId},
                         { "authToken", DermatologService.token }
                     };
 
-                    Reception buffer = await DermatologService.DermatologRestService.GetReception(data1);
+                    Reception reception = await DermatologService.DermatologRestService.GetReception(receptionData);
 
                     // A reception with no image ids is saved through saveFile instead of having
                     // photos fetched for it.
-                    if (string.IsNullOrEmpty(buffer.imgId))
+                    if (string.IsNullOrEmpty(reception.imgId))
                     {
-                        buffer.saveFile();
+                        reception.saveFile();
                     }
                     else
                     {
@@ -80,26 +80,25 @@ namespace PatientDerm
                         // 12 and 15. Without the trailing separator the last digit would be cut
                         // off, and any non-numeric piece makes int.Parse throw, which none of the
                         // catch blocks handle.
-                        string[] ImgIds1 = buffer.imgId.Remove(buffer.imgId.Length - 1).Split(',');
-                        foreach (string id in ImgIds1)
+                        string[] photoIds = reception.imgId.Remove(reception.imgId.Length - 1).Split(',');
+                        foreach (string id in photoIds)
                         {
-                            var data2 = new Dictionary<string, object>
+                            var photoData = new Dictionary<string, object>
                             {
                              {"id", int.Parse(id) },
                              {"authToken", DermatologService.token }
                             };
-                            ReceptionPhoto response = await DermatologService.DermatologRestService.GetReceptionPhoto(data2);
+                            ReceptionPhoto photo = await DermatologService.DermatologRestService.GetReceptionPhoto(photoData);
 
-                            ReceptionPhoto rp = response;
-                            // The stream factory decodes rp.img each time the image source opens a
+                            // The stream factory decodes photo.img each time the image source opens a
                             // stream, so the base64 text must stay on the photo for as long as the
                             // image can be shown.
-                            rp.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(rp.img)));
-                            buffer.receptionPhotos.Add(rp);
+                            photo.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(photo.img)));
+                            reception.receptionPhotos.Add(photo);
                         }
                     }
-                    buffer.saveData();
-                    DataStorage.CurrentPatient.AddReception(buffer);
+                    reception.saveData();
+                    DataStorage.CurrentPatient.AddReception(reception);
                 }
                 BindingContext = new PatientPageViewModel();
             }
@@ -214,7 +213,7 @@ namespace PatientDerm
             }
             // A new view model is created on every appearance, including after returning from a
             // pushed page.
-            BindingContext = (new PatientPageViewModel());
+            BindingContext = new PatientPageViewModel();
         }
         async void OnPhotoSelected(object sender, ItemTappedEventArgs e)
         {
@@ -261,26 +260,26 @@ namespace PatientDerm
             {
                 if (reception.compareMode)
                 {
-                    foreach (var ReceptionPhoto in reception.receptionPhotos)
+                    foreach (var photo in reception.receptionPhotos)
                     {
                         // Photos are matched by Id to avoid adding the same photo twice to the
                         // comparison strip.
-                        if (DataStorage.CurrentPatient.receptionPhotos.FirstOrDefault(u => u.Id == ReceptionPhoto.Id) == null)
+                        if (DataStorage.CurrentPatient.receptionPhotos.FirstOrDefault(u => u.Id == photo.Id) == null)
                         {
                             // Stamps the photo with its visit date, which the comparison strip
                             // shows under each image.
-                            ReceptionPhoto.Date = reception.Date;
-                            DataStorage.CurrentPatient.receptionPhotos.Add(ReceptionPhoto);
+                            photo.Date = reception.Date;
+                            DataStorage.CurrentPatient.receptionPhotos.Add(photo);
                         }
                     }
                 }
                 else
                 {
-                    foreach (var ReceptionPhoto in reception.receptionPhotos)
+                    foreach (var photo in reception.receptionPhotos)
                     {
                         // Removal is by reference, so it removes only the objects this reception
                         // added to the strip.
-                        DataStorage.CurrentPatient.receptionPhotos.Remove(ReceptionPhoto);
+                        DataStorage.CurrentPatient.receptionPhotos.Remove(photo);
                     }
                 }
             }

@@ -314,14 +314,14 @@ namespace ElbeRel.PacientViews
         }
         private void CheckEnabledSaveButton()
         {
-            bool isNameChanged = String.IsNullOrEmpty(Name.Text);
-            bool isSurnameChanged = String.IsNullOrEmpty(Surname.Text);
-            bool isAge = String.IsNullOrEmpty(Age.Text);
-            bool isSex = SexPicker.SelectedItem == null ? true : false;
+            bool isNameEmpty = String.IsNullOrEmpty(Name.Text);
+            bool isSurnameEmpty = String.IsNullOrEmpty(Surname.Text);
+            bool isAgeEmpty = String.IsNullOrEmpty(Age.Text);
+            bool isSexEmpty = SexPicker.SelectedItem == null;
 
             // Save is enabled only when surname, name, age and sex are all filled, matching the
             // starred fields in the layout.
-            this.SaveButton.IsEnabled = !isNameChanged && !isSurnameChanged && !isAge && !isSex;
+            this.SaveButton.IsEnabled = !isNameEmpty && !isSurnameEmpty && !isAgeEmpty && !isSexEmpty;
         }
 
         private void FieldChanged(object sender, EventArgs e)

@@ -69,13 +69,13 @@ namespace ElbeRel.PacientViews
                 DataStorage.CurrentPatient.receptionPhotos.Clear();
                 foreach (var receptionId in patient.ReceptionsIds)
                 {
-                    var c = new Dictionary<string, object>
+                    var receptionContent = new Dictionary<string, object>
                     {
                         { "id", receptionId },
                         { "authToken", DermatologService.token }
                     };
 
-                    var reception = await DermatologService.DermatologRestService.GetReception(c);
+                    var reception = await DermatologService.DermatologRestService.GetReception(receptionContent);
                     if (!string.IsNullOrEmpty(reception.imgId))
                     {
                         // imgId is expected as a comma-separated id list with one trailing
@@ -85,13 +85,13 @@ namespace ElbeRel.PacientViews
                         var photoIds = reception.imgId.Remove(reception.imgId.Length - 1).Split(',');
                         foreach (var photoId in photoIds)
                         {
-                            var e = new Dictionary<string, object>
+                            var photoContent = new Dictionary<string, object>
                             {
                                 { "id", int.Parse(photoId) },
                                 { "authToken", DermatologService.token }
                             };
 
-                            var photo = await DermatologService.DermatologRestService.GetReceptionPhoto(e);
+                            var photo = await DermatologService.DermatologRestService.GetReceptionPhoto(photoContent);
                             // The stream factory decodes the base64 text each time the image
                             // source opens it, so photo.img has to stay set for as long as the
                             // image can be reloaded.
@@ -248,26 +248,26 @@ namespace ElbeRel.PacientViews
                 // fires, so it reflects the new checkbox state.
                 if (reception.compareMode)
                 {
-                    foreach (ReceptionPhoto ReceptionPhoto in reception.receptionPhotos)
+                    foreach (ReceptionPhoto photo in reception.receptionPhotos)
                     {
                         // Skips photos already in the strip by Id, so ticking a reception twice
                         // does not add duplicates. Each added photo takes its reception's date for
                         // its caption.
-                        var dbValue = DataStorage.CurrentPatient.receptionPhotos.FirstOrDefault(u => u.Id == ReceptionPhoto.Id);
-                        if (dbValue == null)
+                        var shown = DataStorage.CurrentPatient.receptionPhotos.FirstOrDefault(u => u.Id == photo.Id);
+                        if (shown == null)
                         {
-                            ReceptionPhoto.Date = reception.Date;
-                            DataStorage.CurrentPatient.receptionPhotos.Add(ReceptionPhoto);
+                            photo.Date = reception.Date;
+                            DataStorage.CurrentPatient.receptionPhotos.Add(photo);
                         }
                     }
                 }
                 else
                 {
-                    foreach (ReceptionPhoto ReceptionPhoto in reception.receptionPhotos)
+                    foreach (ReceptionPhoto photo in reception.receptionPhotos)
                     {
                         // Removal relies on the same photo instances that were added, so it
                         // matches by reference or Equals rather than by Id.
-                        DataStorage.CurrentPatient.receptionPhotos.Remove(ReceptionPhoto);
+                        DataStorage.CurrentPatient.receptionPhotos.Remove(photo);
                     }
                 }
             }

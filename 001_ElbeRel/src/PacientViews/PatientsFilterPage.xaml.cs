@@ -93,11 +93,10 @@ namespace ElbeRel.PacientViews
 			// restore or reset, leaves it alone.
 			if (args.Reason == AutoSuggestionBoxTextChangeReason.UserInput)
 			{
-				var box = sender;
-				if (string.IsNullOrWhiteSpace(box.Text))
-					box.ItemsSource = diagnosis;
+				if (string.IsNullOrWhiteSpace(sender.Text))
+					sender.ItemsSource = diagnosis;
 				else
-					box.ItemsSource = diagnosis.Where(s => s.StartsWith(box.Text, StringComparison.InvariantCultureIgnoreCase)).ToList();
+					sender.ItemsSource = diagnosis.Where(s => s.StartsWith(sender.Text, StringComparison.InvariantCultureIgnoreCase)).ToList();
 			}
 			// This check runs whatever the reason for the change, so clearing the text from code
 			// also clears the stored diagnosis.
@@ -135,7 +134,7 @@ namespace ElbeRel.PacientViews
 			if (e.Value)
 				DataStorage.CurrentDoctor.doctorFilter.begin = DataPickerDateBegin.Date;
 			else
-				DataStorage.CurrentDoctor.doctorFilter.begin = DateTime.MinValue; ;
+				DataStorage.CurrentDoctor.doctorFilter.begin = DateTime.MinValue;
 		}
 
 		private void DataEnd_CheckedChanged(object sender, CheckedChangedEventArgs e)

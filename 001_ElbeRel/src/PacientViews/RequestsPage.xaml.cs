@@ -49,11 +49,7 @@ namespace ElbeRel.PacientViews
                     {
                         // The factory runs whenever the image loads, not here, so the Base64
                         // decoding happens later and each load gets a new stream.
-                        p.xamarinImage.Source = ImageSource.FromStream(() =>
-                        {
-                            var tempStream = new System.IO.MemoryStream(Convert.FromBase64String(p.img));
-                            return tempStream;
-                        });
+                        p.xamarinImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(p.img)));
                     }
 
                     DataStorage.CurrentDoctor.AddPatient(p, false);

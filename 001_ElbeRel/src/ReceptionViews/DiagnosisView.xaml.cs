@@ -63,9 +63,9 @@ namespace ElbeRel.ReceptionViews
             if (!string.IsNullOrEmpty(DiagnosisAutoSuggestBox.Text))
             {
                 // Only lines whose diagnosis field is the whole text match.
-                var temp = classForm.Where(x => x.Contains("|" + DiagnosisAutoSuggestBox.Text + "|")).ToList();
+                var lines = classForm.Where(x => x.Contains("|" + DiagnosisAutoSuggestBox.Text + "|")).ToList();
                 disease_form.Clear();
-                foreach (var item in temp)
+                foreach (var item in lines)
                 {
                     // Insert(0) reverses file order, so forms appear last-to-first. A line with
                     // fewer than three fields throws IndexOutOfRangeException.
@@ -135,9 +135,9 @@ namespace ElbeRel.ReceptionViews
             // the form list then stays as it was.
             if (args.ChosenSuggestion != null)
             {
-                var temp = classForm.Where(x => x.Contains("|" + sender.Text + "|")).ToList();
+                var lines = classForm.Where(x => x.Contains("|" + sender.Text + "|")).ToList();
                 disease_form.Clear();
-                foreach (var item in temp)
+                foreach (var item in lines)
                 {
                     disease_form.Insert(0, item.Split('|')[2]);
                 }
@@ -173,11 +173,11 @@ namespace ElbeRel.ReceptionViews
             {
                 // Takes the line of the chosen diagnosis and form. When nothing matches, the class
                 // stays empty because typing already cleared it.
-                var temp = classForm.Find(x => x.EndsWith("|" + DiagnosisAutoSuggestBox.Text + "|" + FormAutoSuggestBox.Text));
+                var line = classForm.Find(x => x.EndsWith("|" + DiagnosisAutoSuggestBox.Text + "|" + FormAutoSuggestBox.Text));
 
-                if (temp != null)
+                if (line != null)
                 {
-                    ClassSubClassEntry.Text = temp.Split('|')[0];
+                    ClassSubClassEntry.Text = line.Split('|')[0];
                 }
             }
         }

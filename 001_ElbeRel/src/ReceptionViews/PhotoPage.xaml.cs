@@ -68,23 +68,20 @@ namespace ElbeRel.ReceptionViews
             imgStream.CopyTo(ms);
             var imgStringBase64 = Convert.ToBase64String(ms.ToArray());
 
-            Dictionary<string, object> dictionary;
-            MetaData response;
             try
             {
-                dictionary = new Dictionary<string, object>
+                var dictionary = new Dictionary<string, object>
                 {
                     ["authToken"] = DermatologService.token,
                     ["img"] = imgStringBase64
                 };
-                response = await DermatologService.DermatologRestService.AnalyzePhoto(dictionary);
-                MetaData result = response;
+                MetaData response = await DermatologService.DermatologRestService.AnalyzePhoto(dictionary);
 
                 // A 200 status with a non-empty Message means Message holds the result image as
                 // base64.
-                if (result.Status == 200 && !string.IsNullOrEmpty(result.Message))
+                if (response.Status == 200 && !string.IsNullOrEmpty(response.Message))
                 {
-                    ImageSource imgSource = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(result.Message)));
+                    ImageSource imgSource = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(response.Message)));
                     await Navigation.PushAsync(new PhotoAnalisisPage(imgSource));
                     // Returns with the spinner still running and the button disabled. OnAppearing
                     // stops the one and enables the other when the user comes back to this page.
@@ -92,7 +89,7 @@ namespace ElbeRel.ReceptionViews
                 }
                 else
                 {
-                    await DisplayAlert("Ошибка анализа фотографии", result.Message, "Ok");
+                    await DisplayAlert("Ошибка анализа фотографии", response.Message, "Ok");
                 }
 
                 loading.IsRunning = false;

@@ -50,12 +50,10 @@ namespace ElbeRel.ReceptionViews
         {
             if (args.Reason == AutoSuggestionBoxTextChangeReason.UserInput)
             {
-                var bos = sender;
-
-                if (string.IsNullOrWhiteSpace(bos.Text))
-                    bos.ItemsSource = diagnosis;
+                if (string.IsNullOrWhiteSpace(sender.Text))
+                    sender.ItemsSource = diagnosis;
                 else
-                    bos.ItemsSource = diagnosis.Where(s => s.StartsWith(bos.Text, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                    sender.ItemsSource = diagnosis.Where(s => s.StartsWith(sender.Text, StringComparison.InvariantCultureIgnoreCase)).ToList();
             }
 
             // An empty or blank box clears the stored diagnosis whatever the change reason,

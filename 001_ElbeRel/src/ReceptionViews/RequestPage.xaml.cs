@@ -137,38 +137,36 @@ namespace ElbeRel.ReceptionViews
                         // ImageSource type throws InvalidCastException, which the catch blocks
                         // below do not handle.
                         StreamImageSource streamImageSource = (StreamImageSource)photo.PhotoPathReception;
-                        System.Threading.CancellationToken cancellationToken = System.Threading.CancellationToken.None;
                         // Blocks on the stream task with .Result inside an async method.
-                        using System.IO.Stream stream = streamImageSource.Stream(cancellationToken).Result;
+                        using System.IO.Stream stream = streamImageSource.Stream(System.Threading.CancellationToken.None).Result;
                         using System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
                         stream.CopyTo(memoryStream);
-                        string getBase64String = Convert.ToBase64String(memoryStream.ToArray());
-                        photo.img = getBase64String;
+                        photo.img = Convert.ToBase64String(memoryStream.ToArray());
                     }
                     receptionDictionary.Add("dataPhotos", addingReceptionPageViewModel.ReceptionPhotos);
-                    MetaData metaData2 = await DermatologService.DermatologRestService.UpdateReception(receptionDictionary);
+                    MetaData metaData = await DermatologService.DermatologRestService.UpdateReception(receptionDictionary);
                     // Only status 200 counts as success; any other status keeps the page open and
                     // shows the server message.
-                    if (metaData2.Status == 200)
+                    if (metaData.Status == 200)
                     {
                         DataStorage.CurrentPatient.UpdateReception(reception, addingReceptionPageViewModel.ReceptionPhotos);
                         await Navigation.PopAsync();
                     }
                     else
                     {
-                        await DisplayAlert("Ошибка обновления приёма", metaData2.Message, "Ok");
+                        await DisplayAlert("Ошибка обновления приёма", metaData.Message, "Ok");
                     }
                 }
                 else
                 {
                     // A new visit is created first without photos, because each photo upload below
                     // needs the reception_id the server returns here.
-                    MetaData metaData1 = await DermatologService.DermatologRestService.AddReception(receptionDictionary);
-                    if (metaData1.Status == 200)
+                    MetaData metaData = await DermatologService.DermatologRestService.AddReception(receptionDictionary);
+                    if (metaData.Status == 200)
                     {
                         // The server-assigned id must be set before the photo loop, which reads it
                         // back through DataStorage.CurrentReception.
-                        reception.id = metaData1.id;
+                        reception.id = metaData.id;
                         DataStorage.CurrentPatient.AddToBeginReception(reception);
                         DataStorage.CurrentReception = reception;
                         // Photos are sent one request each; a failed photo only shows an alert and
@@ -176,21 +174,19 @@ namespace ElbeRel.ReceptionViews
                         foreach (ReceptionPhoto photo in addingReceptionPageViewModel.ReceptionPhotos)
                         {
                             StreamImageSource streamImageSource = (StreamImageSource)photo.PhotoPathReception;
-                            System.Threading.CancellationToken cancellationToken = System.Threading.CancellationToken.None;
-                            using System.IO.Stream stream = streamImageSource.Stream(cancellationToken).Result;
+                            using System.IO.Stream stream = streamImageSource.Stream(System.Threading.CancellationToken.None).Result;
                             using System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
                             stream.CopyTo(memoryStream);
-                            string getBase64String = Convert.ToBase64String(memoryStream.ToArray());
                             var dictionary = new Dictionary<string, object>
                             {
                                 { "reception_id", DataStorage.CurrentReception.id },
-                                { "img", getBase64String},
+                                { "img", Convert.ToBase64String(memoryStream.ToArray())},
                                 { "authToken", DermatologService.token}
                             };
-                            MetaData metaData = await DermatologService.DermatologRestService.AddReceptionPhoto(dictionary);
-                            if (metaData.Status != 200)
+                            MetaData photoMeta = await DermatologService.DermatologRestService.AddReceptionPhoto(dictionary);
+                            if (photoMeta.Status != 200)
                             {
-                                await DisplayAlert("Ошибка добавления фото", metaData.Message, "Ok");
+                                await DisplayAlert("Ошибка добавления фото", photoMeta.Message, "Ok");
                             }
                         }
                         // The local record gets every photo in the list, including any whose
@@ -200,7 +196,7 @@ namespace ElbeRel.ReceptionViews
                     }
                     else
                     {
-                        await DisplayAlert("Ошибка добавления приёма", metaData1.Message, "Ok");
+                        await DisplayAlert("Ошибка добавления приёма", metaData.Message, "Ok");
                     }
                 }
             }

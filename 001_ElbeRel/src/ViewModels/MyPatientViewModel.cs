@@ -63,8 +63,8 @@ namespace ElbeRel.ViewModels
             Patients = DataStorage.CurrentDoctor.patients;
             if (patients != null && patients.Count > 0)
             {
-                var filteredPatients = patients.Where(Patient => Patient.Name.ToLower().Contains(SearchedText.ToLower()) || Patient.Surname.ToLower().Contains(SearchedText.ToLower())
-                || Patient.Patronymic.ToLower().Contains(SearchedText.ToLower()));
+                var filteredPatients = patients.Where(patient => patient.Name.ToLower().Contains(SearchedText.ToLower()) || patient.Surname.ToLower().Contains(SearchedText.ToLower())
+                || patient.Patronymic.ToLower().Contains(SearchedText.ToLower()));
                 ObservableCollection<Patient> newCollection = new ObservableCollection<Patient>();
                 foreach (var item in filteredPatients)
                 {

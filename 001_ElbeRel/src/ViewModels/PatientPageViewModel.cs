@@ -35,9 +35,9 @@ namespace ElbeRel.ViewModels
                     // must equal it exactly, case-sensitive.
                     if (string.IsNullOrEmpty(DataStorage.CurrentPatient.patientFilter.Diagnosis))
                     {
-                        var filteredReceptions = receptions.Where(Reception =>
-                            Reception.ReceptionBegin >= DataStorage.CurrentPatient.patientFilter.begin &&
-                            Reception.ReceptionBegin <= DataStorage.CurrentPatient.patientFilter.end && true);
+                        var filteredReceptions = receptions.Where(reception =>
+                            reception.ReceptionBegin >= DataStorage.CurrentPatient.patientFilter.begin &&
+                            reception.ReceptionBegin <= DataStorage.CurrentPatient.patientFilter.end);
                         ObservableCollection<Reception> newCollection = new ObservableCollection<Reception>();
                         foreach (var item in filteredReceptions)
                         {
@@ -51,10 +51,10 @@ namespace ElbeRel.ViewModels
                     }
                     else
                     {
-                        var filteredReceptions = receptions.Where(Reception =>
-                                            Reception.ReceptionBegin >= DataStorage.CurrentPatient.patientFilter.begin &&
-                                            Reception.ReceptionBegin <= DataStorage.CurrentPatient.patientFilter.end &&
-                                            DataStorage.CurrentPatient.patientFilter.Diagnosis.Equals(Reception.DiagnosisName));
+                        var filteredReceptions = receptions.Where(reception =>
+                                            reception.ReceptionBegin >= DataStorage.CurrentPatient.patientFilter.begin &&
+                                            reception.ReceptionBegin <= DataStorage.CurrentPatient.patientFilter.end &&
+                                            DataStorage.CurrentPatient.patientFilter.Diagnosis.Equals(reception.DiagnosisName));
                         ObservableCollection<Reception> newCollection = new ObservableCollection<Reception>();
                         foreach (var item in filteredReceptions)
                         {
