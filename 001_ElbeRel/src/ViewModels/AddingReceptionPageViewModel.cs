@@ -79,7 +79,7 @@ namespace ElbeRel.ViewModels
             }
             // Each Available collection is a fresh copy of its master list. Changes to it leave
             // the master list untouched, and every new view model starts from the full set.
-            AvailableItems = new ObservableCollection<string>(_localization);
+            AvailableLocalization = new ObservableCollection<string>(_localization);
             AvailablePrimary_m_e = new ObservableCollection<string>(primary_m_e);
             AvailableSecond_m_e = new ObservableCollection<string>(second_m_e);
             AvailableColor = new ObservableCollection<string>(color);
@@ -88,7 +88,7 @@ namespace ElbeRel.ViewModels
             // The Selected collections are assigned through their setters so that each gets its
             // CollectionChanged handler. Writing the backing fields directly would leave adds and
             // removes unreported.
-            SelectedItems = new ObservableCollection<string>();
+            SelectedLocalization = new ObservableCollection<string>();
             SelectedPrimary_m_e = new ObservableCollection<string>();
             SelectedSecond_m_e = new ObservableCollection<string>();
             SelectedColor = new ObservableCollection<string>();
@@ -208,20 +208,18 @@ namespace ElbeRel.ViewModels
                 // For the same instance nothing happens, so the handler is never attached twice.
                 if (Equals(value, _selectedPrimary_m_e))
                 {
+                    return;
                 }
-                else
+                if (_selectedPrimary_m_e != null)
                 {
-                    if (_selectedPrimary_m_e != null)
-                    {
-                        _selectedPrimary_m_e.CollectionChanged -= SelectedPrimary_m_eCollectionChanged;
-                    }
-                    _selectedPrimary_m_e = value;
-                    if (value != null)
-                    {
-                        _selectedPrimary_m_e.CollectionChanged += SelectedPrimary_m_eCollectionChanged;
-                    }
-                    OnPropertyChanged();
+                    _selectedPrimary_m_e.CollectionChanged -= SelectedPrimary_m_eCollectionChanged;
                 }
+                _selectedPrimary_m_e = value;
+                if (value != null)
+                {
+                    _selectedPrimary_m_e.CollectionChanged += SelectedPrimary_m_eCollectionChanged;
+                }
+                OnPropertyChanged();
             }
         }
 
@@ -260,20 +258,18 @@ namespace ElbeRel.ViewModels
             {
                 if (Equals(value, _selectedSecond_m_e))
                 {
+                    return;
                 }
-                else
+                if (_selectedSecond_m_e != null)
                 {
-                    if (_selectedSecond_m_e != null)
-                    {
-                        _selectedSecond_m_e.CollectionChanged -= SelectedSecond_m_eCollectionChanged;
-                    }
-                    _selectedSecond_m_e = value;
-                    if (value != null)
-                    {
-                        _selectedSecond_m_e.CollectionChanged += SelectedSecond_m_eCollectionChanged;
-                    }
-                    OnPropertyChanged();
+                    _selectedSecond_m_e.CollectionChanged -= SelectedSecond_m_eCollectionChanged;
                 }
+                _selectedSecond_m_e = value;
+                if (value != null)
+                {
+                    _selectedSecond_m_e.CollectionChanged += SelectedSecond_m_eCollectionChanged;
+                }
+                OnPropertyChanged();
             }
         }
 
@@ -308,20 +304,18 @@ namespace ElbeRel.ViewModels
             {
                 if (Equals(value, _selectedColor))
                 {
+                    return;
                 }
-                else
+                if (_selectedColor != null)
                 {
-                    if (_selectedColor != null)
-                    {
-                        _selectedColor.CollectionChanged -= SelectedColorCollectionChanged;
-                    }
-                    _selectedColor = value;
-                    if (value != null)
-                    {
-                        _selectedColor.CollectionChanged += SelectedColorCollectionChanged;
-                    }
-                    OnPropertyChanged();
+                    _selectedColor.CollectionChanged -= SelectedColorCollectionChanged;
                 }
+                _selectedColor = value;
+                if (value != null)
+                {
+                    _selectedColor.CollectionChanged += SelectedColorCollectionChanged;
+                }
+                OnPropertyChanged();
             }
         }
 
@@ -356,20 +350,18 @@ namespace ElbeRel.ViewModels
             {
                 if (Equals(value, _selectedDestructions))
                 {
+                    return;
                 }
-                else
+                if (_selectedDestructions != null)
                 {
-                    if (_selectedDestructions != null)
-                    {
-                        _selectedDestructions.CollectionChanged -= SelectedDestructionsCollectionChanged;
-                    }
-                    _selectedDestructions = value;
-                    if (value != null)
-                    {
-                        _selectedDestructions.CollectionChanged += SelectedDestructionsCollectionChanged;
-                    }
-                    OnPropertyChanged();
+                    _selectedDestructions.CollectionChanged -= SelectedDestructionsCollectionChanged;
                 }
+                _selectedDestructions = value;
+                if (value != null)
+                {
+                    _selectedDestructions.CollectionChanged += SelectedDestructionsCollectionChanged;
+                }
+                OnPropertyChanged();
             }
         }
 
@@ -404,20 +396,18 @@ namespace ElbeRel.ViewModels
             {
                 if (Equals(value, _selectedsurgical_excision))
                 {
+                    return;
                 }
-                else
+                if (_selectedsurgical_excision != null)
                 {
-                    if (_selectedsurgical_excision != null)
-                    {
-                        _selectedsurgical_excision.CollectionChanged -= Selectedsurgical_excisionCollectionChanged;
-                    }
-                    _selectedsurgical_excision = value;
-                    if (value != null)
-                    {
-                        _selectedsurgical_excision.CollectionChanged += Selectedsurgical_excisionCollectionChanged;
-                    }
-                    OnPropertyChanged();
+                    _selectedsurgical_excision.CollectionChanged -= Selectedsurgical_excisionCollectionChanged;
                 }
+                _selectedsurgical_excision = value;
+                if (value != null)
+                {
+                    _selectedsurgical_excision.CollectionChanged += Selectedsurgical_excisionCollectionChanged;
+                }
+                OnPropertyChanged();
             }
         }
         void Selectedsurgical_excisionCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -425,52 +415,50 @@ namespace ElbeRel.ViewModels
             OnPropertyChanged(nameof(Selectedsurgical_excision));
         }
 
-        ObservableCollection<string> _availableItems;
-        public ObservableCollection<string> AvailableItems
+        ObservableCollection<string> _availableLocalization;
+        public ObservableCollection<string> AvailableLocalization
         {
-            get => _availableItems;
+            get => _availableLocalization;
             set
             {
-                if (Equals(_availableItems, value))
+                if (Equals(_availableLocalization, value))
                 {
                     return;
                 }
-                _availableItems = value;
+                _availableLocalization = value;
                 OnPropertyChanged();
             }
         }
 
-        ObservableCollection<string> _selectedItems;
+        ObservableCollection<string> _selectedLocalization;
         /// <summary>
         /// Same detach-then-attach pattern as SelectedPrimary_m_e.
         /// </summary>
-        public ObservableCollection<string> SelectedItems
+        public ObservableCollection<string> SelectedLocalization
         {
-            get => _selectedItems;
+            get => _selectedLocalization;
             set
             {
-                if (Equals(value, _selectedItems))
+                if (Equals(value, _selectedLocalization))
                 {
+                    return;
                 }
-                else
+                if (_selectedLocalization != null)
                 {
-                    if (_selectedItems != null)
-                    {
-                        _selectedItems.CollectionChanged -= SelectedItemsCollectionChanged;
-                    }
-                    _selectedItems = value;
-                    if (value != null)
-                    {
-                        _selectedItems.CollectionChanged += SelectedItemsCollectionChanged;
-                    }
-                    OnPropertyChanged();
+                    _selectedLocalization.CollectionChanged -= SelectedLocalizationCollectionChanged;
                 }
+                _selectedLocalization = value;
+                if (value != null)
+                {
+                    _selectedLocalization.CollectionChanged += SelectedLocalizationCollectionChanged;
+                }
+                OnPropertyChanged();
             }
         }
 
-        void SelectedItemsCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        void SelectedLocalizationCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            OnPropertyChanged(nameof(SelectedItems));
+            OnPropertyChanged(nameof(SelectedLocalization));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

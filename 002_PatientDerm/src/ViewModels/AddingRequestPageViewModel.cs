@@ -90,7 +90,7 @@ namespace PatientDerm.ViewModels
 
             // Each available collection is a copy of its source list, so removing an option here
             // leaves the field list intact for later use.
-            AvailableItems = new ObservableCollection<string>(_localization);
+            AvailableLocalization = new ObservableCollection<string>(_localization);
             AvailablePrimary_m_e = new ObservableCollection<string>(primary_m_e);
             AvailableSecond_m_e = new ObservableCollection<string>(second_m_e);
             AvailableColor = new ObservableCollection<string>(color);
@@ -102,7 +102,7 @@ namespace PatientDerm.ViewModels
             // Assigned through the property setters, not the backing fields, so the setter
             // attaches the CollectionChanged handler; writing the field directly would leave item
             // changes unreported.
-            SelectedItems = new ObservableCollection<string>();
+            SelectedLocalization = new ObservableCollection<string>();
             SelectedPrimary_m_e = new ObservableCollection<string>();
             SelectedSecond_m_e = new ObservableCollection<string>();
             SelectedColor = new ObservableCollection<string>();
@@ -292,38 +292,38 @@ namespace PatientDerm.ViewModels
         {
             OnPropertyChanged(nameof(Selectedsurgical_excision));
         }
-        private ObservableCollection<string> _availableItems;
-        public ObservableCollection<string> AvailableItems
+        private ObservableCollection<string> _availableLocalization;
+        public ObservableCollection<string> AvailableLocalization
         {
-            get => _availableItems;
+            get => _availableLocalization;
             set
             {
-                if (object.Equals(_availableItems, value)) return;
-                _availableItems = value;
+                if (object.Equals(_availableLocalization, value)) return;
+                _availableLocalization = value;
                 OnPropertyChanged();
             }
         }
 
-        private ObservableCollection<string> _selectedItems;
-        public ObservableCollection<string> SelectedItems
+        private ObservableCollection<string> _selectedLocalization;
+        public ObservableCollection<string> SelectedLocalization
         {
-            get => _selectedItems;
+            get => _selectedLocalization;
             set
             {
-                if (Equals(value, _selectedItems))
+                if (Equals(value, _selectedLocalization))
                     return;
-                if (_selectedItems != null)
-                    _selectedItems.CollectionChanged -= SelectedItemsCollectionChanged;
-                _selectedItems = value;
+                if (_selectedLocalization != null)
+                    _selectedLocalization.CollectionChanged -= SelectedLocalizationCollectionChanged;
+                _selectedLocalization = value;
                 if (value != null)
-                    _selectedItems.CollectionChanged += SelectedItemsCollectionChanged;
+                    _selectedLocalization.CollectionChanged += SelectedLocalizationCollectionChanged;
                 OnPropertyChanged();
             }
         }
 
-        private void SelectedItemsCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void SelectedLocalizationCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            OnPropertyChanged(nameof(SelectedItems));
+            OnPropertyChanged(nameof(SelectedLocalization));
         }
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
