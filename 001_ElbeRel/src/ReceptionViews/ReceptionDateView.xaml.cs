@@ -1,12 +1,14 @@
 using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ElbeRel.ReceptionViews {
 	
 	
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	public partial class ReceptionDateView : global::Xamarin.Forms.ContentView {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ReceptionDateView : ContentView {
 		
-		public System.TimeSpan ReceptionTimeBegin
+		public TimeSpan ReceptionTimeBegin
 		{
 			get
 			{
@@ -14,7 +16,7 @@ namespace ElbeRel.ReceptionViews {
 			}
 			set
 			{
-				if (System.TimeSpan.Equals(ReceptionTimeBegin, value))
+				if (TimeSpan.Equals(ReceptionTimeBegin, value))
 					return;
 				StartTimePicker.Time = value;
 				OnPropertyChanged(nameof(ReceptionTimeBegin));
@@ -29,7 +31,7 @@ namespace ElbeRel.ReceptionViews {
 			}
 			set
 			{
-				if (System.TimeSpan.Equals(ReceptionTimeEnd, value))
+				if (TimeSpan.Equals(ReceptionTimeEnd, value))
 					return;
 				EndTimePicker.Time = value;
 				OnPropertyChanged(nameof(ReceptionTimeEnd));
@@ -44,7 +46,7 @@ namespace ElbeRel.ReceptionViews {
 			}
 			set
 			{
-				if (System.DateTime.Equals(ReceptionBegin,value))
+				if (DateTime.Equals(ReceptionBegin,value))
 					return;
 				DataPicker.Date = value;
 				OnPropertyChanged(nameof(ReceptionBegin));
