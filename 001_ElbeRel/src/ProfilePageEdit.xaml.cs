@@ -49,7 +49,7 @@ namespace ElbeRel
             PhoneNumber.Text = Regex.Replace(CurrentDataStorage.DataStorage.CurrentDoctor.PhoneNumber, "[^0-9]", "").Remove(0, 1);
             WorkPlace.Text = CurrentDataStorage.DataStorage.CurrentDoctor.WorkPlace;
             Position.SelectedIndex = CurrentDataStorage.DataStorage.CurrentDoctor.DoctorPosition;
-            MedicalСategory.SelectedIndex = CurrentDataStorage.DataStorage.CurrentDoctor.DoctorCategory;
+            MedicalCategory.SelectedIndex = CurrentDataStorage.DataStorage.CurrentDoctor.DoctorCategory;
             AcademicDegree.SelectedIndex = CurrentDataStorage.DataStorage.CurrentDoctor.DoctorDegree;
 
             // With a stored photo, the picture and its clear button are shown and the camera and
@@ -343,7 +343,7 @@ namespace ElbeRel
             }
         }
 
-        private void MedicalСategory_SelectedIndexChanged(object sender, EventArgs e)
+        private void MedicalCategory_SelectedIndexChanged(object sender, EventArgs e)
         {
             Picker picker = sender as Picker;
             // Choosing "absent" clears the selection back to -1, so the picker shows its title

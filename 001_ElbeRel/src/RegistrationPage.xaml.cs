@@ -195,7 +195,7 @@ namespace ElbeRel
             return PasswordConfirmationValidation.IsVisible;
         }
 
-        private void MedicalСategory_SelectedIndexChanged(object sender, EventArgs e)
+        private void MedicalCategory_SelectedIndexChanged(object sender, EventArgs e)
         {
             var picker = sender as Picker;
             if (picker.SelectedIndex == (int)Enums.Category.Absent)

@@ -21,7 +21,7 @@ namespace ElbeRel.Model
         [JsonProperty(PropertyName = "imgpath")]
         public string imgId { get; set; }
         [JsonProperty(PropertyName = "date")]
-        public string filename { get; set; }
+        public string recordDate { get; set; }
         [JsonProperty(PropertyName = "data")]
         public string data { get; set; }
 

@@ -21,8 +21,8 @@ namespace ElbeRel.ReceptionViews
             var assembly = typeof(DiagnosisView).GetTypeInfo().Assembly;
             // Lines are split on '\n' and trimmed, which also drops a trailing '\r' from CRLF
             // files.
-            var read = new StreamReader(assembly.GetManifestResourceStream("ElbeRel.ICD10.Diagnosis.txt")).ReadToEnd().Split('\n');
-            diagnosis = read.Select(t => t.Trim()).ToList();
+            var lines = new StreamReader(assembly.GetManifestResourceStream("ElbeRel.ICD10.Diagnosis.txt")).ReadToEnd().Split('\n');
+            diagnosis = lines.Select(t => t.Trim()).ToList();
 
             InitFiels();
         }
